@@ -1423,7 +1423,7 @@ public class Installer
         String sn = Environment.UserName;
                 
 
-        String key = "KEY_PLACEHOLDER-" + sn;
+        String key = "PASSWORD_PLACEHOLDER-" + sn;
 
         String subkey = "Software\\Fenrorex\\PrinoRia\\";
 
@@ -1448,8 +1448,8 @@ public class Installer
 
             if (ov == "" && nv == "")
             {
-                ov = Encrypt(timenov.ToString(), key);
-                nv = Encrypt(timenext.ToString(), key);
+                ov = PrinoRiaAddIn.Encrypt(timenov.ToString(), key);
+                nv = PrinoRiaAddIn.Encrypt(timenext.ToString(), key);
 
                 try
                 {
@@ -1576,7 +1576,7 @@ public class Installer
             try
             {
                 String sn = Environment.UserName;
-                String key_ = "KEY_PLACEHOLDER-" + sn;
+                String key_ = "PASSWORD_PLACEHOLDER-" + sn;
 
                 String subkey = "Software\\Fenrorex\\PrinoRia\\";
 
@@ -1606,8 +1606,8 @@ public class Installer
                         
 
 
-                        ov = Encrypt(timenov.ToString(), key_);
-                        nv = Encrypt(timenext.ToString(), key_);
+                        ov = PrinoRiaAddIn.Encrypt(timenov.ToString(), key_);
+                        nv = PrinoRiaAddIn.Encrypt(timenext.ToString(), key_);
 
                         RegistryKey localmachine = Registry.CurrentUser;
                         

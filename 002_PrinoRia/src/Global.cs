@@ -242,6 +242,7 @@ namespace PrinoRia
         
         public static bool showdigestnotifier;
         public static bool shownewmailnotifier;
+        public static bool showuninstallreleaseprogress;
 
         public static void OpenLink(string url)
         {

@@ -1065,7 +1065,7 @@ list += "</tr>\r\n";
                     try
                     {
                         DigestItem digest = Global.digester.Digests[index];
-                        digest.lastreleasetime = Installer.ToUnixTime(DateTime.Now);
+                        digest.lastreleasetime = PrinoRiaAddIn.ToUnixTime(DateTime.Now);
                         digest.releaseBusy = true;
                         Global.digester.Digests[index] = digest;
                         Logger.Log("Digest release started (" + digest.Name + ")");
@@ -1094,7 +1094,7 @@ list += "</tr>\r\n";
                     {
                         recipients.Clear();
                         ToList.Clear();
-                        Installer.GetInboxEntryIds();
+                        PrinoRiaAddIn.GetInboxEntryIds();
 
                         embeddedImages.Clear();
                         try
@@ -1113,7 +1113,7 @@ list += "</tr>\r\n";
                             try
                             {
                                 string qpr = "DELETE FROM tblEmails WHERE parentid = '" + (parentIDs[i] ?? "").Replace("'", "''") + "';" ;
-                                Installer.ExecuteQuery(qpr);
+                                PrinoRiaAddIn.ExecuteQuery(qpr);
                             }
                             catch (Exception ex)
                             {
@@ -1457,7 +1457,7 @@ list += "</tr>\r\n";
                                 Logger.Log(ex);
                             }
                             mscount = Environment.TickCount - mscount;
-                            Logger.Log("Digest time: " + Installer.GetTimeFromTicks(mscount));
+                            Logger.Log("Digest time: " + PrinoRiaAddIn.GetTimeFromTicks(mscount));
                         }
 
                     }
@@ -1467,7 +1467,7 @@ list += "</tr>\r\n";
                         {
                             DigestItem digestitem = new DigestItem();
                             digestitem = Global.digester.Digests[index];
-                            digestitem.lastreleasetime = Installer.ToUnixTime(DateTime.Now);
+                            digestitem.lastreleasetime = PrinoRiaAddIn.ToUnixTime(DateTime.Now);
                             digestitem.releasecount++;
 
                             try
@@ -1475,7 +1475,7 @@ list += "</tr>\r\n";
                                 Logger.Log("---------------------");
                                 Logger.Log("Digest released: " + digestitem.Name);
                                 Logger.Log("Total emails count: " + releaseEmails.Count);
-                                Logger.Log("Last release time: " + Installer.FromUnixTime(digestitem.lastreleasetime));
+                                Logger.Log("Last release time: " + PrinoRiaAddIn.FromUnixTime(digestitem.lastreleasetime));
                                 Logger.Log("Current release time: " + DateTime.Now);                            
                                 Logger.Log("Account name: " + releaseaccname);
                                 Logger.Log("---------------------");
@@ -1502,7 +1502,7 @@ list += "</tr>\r\n";
                             }
                             if ((digestitem.Emails.Count == 0) || (releasedEmailCount == 0))
                             {
-                                digestitem.lastreleasetime = Installer.ToUnixTime(DateTime.Now);
+                                digestitem.lastreleasetime = PrinoRiaAddIn.ToUnixTime(DateTime.Now);
                             }
                             Global.digester.EditDigest(digestitem);
                         }
