@@ -49,6 +49,7 @@ namespace Microsoft.Office.Interop.Outlook
         private readonly NameSpace session;
         private readonly Explorer explorer;
         private readonly string fileName;
+        private bool quitting;
 
         public event ApplicationEvents_11_ItemContextMenuDisplayEventHandler ItemContextMenuDisplay;
         public event ApplicationEvents_11_MAPILogonCompleteEventHandler MAPILogonComplete;
@@ -89,6 +90,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public void Quit()
         {
+            quitting = true;
             session.DeliverPending();
             if (!String.IsNullOrEmpty(fileName))
             {
@@ -107,6 +109,10 @@ namespace Microsoft.Office.Interop.Outlook
         // Outlook raises its events on its main thread: the thread that created the Application.
         internal void Raise(System.Action handler)
         {
+            if (quitting)
+            {
+                return;
+            }
             if (context != null)
             {
                 context.Post(delegate { handler(); }, null);
