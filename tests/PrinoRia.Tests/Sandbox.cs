@@ -175,6 +175,16 @@ namespace PrinoRia.Tests
             get { return Inbox.Folders["Digests"]; }
         }
 
+        public Outlook.MAPIFolder Folder(string name)
+        {
+            return Inbox.Store.GetRootFolder().Folders[name];
+        }
+
+        public DigestItem Digest(string name)
+        {
+            return Global.digester.Digests.Single(d => d.Name == name);
+        }
+
         public static string[] Subjects(Outlook.MAPIFolder folder)
         {
             return folder.Items.Cast<Outlook.MailItem>().Select(i => i.Subject).ToArray();
@@ -192,15 +202,28 @@ namespace PrinoRia.Tests
             return done();
         }
 
+        // Outlook closed and opened again on the same mailbox and settings.
+        public void Restart()
+        {
+            Shutdown();
+            Start();
+        }
+
+        private void Shutdown()
+        {
+            RunUntil(() => false, 0.3);
+            Host.Stop();
+            Global.timerform.Dispose();
+            Global.notifier.Dispose();
+            Global.notifyIcon.Dispose();
+            Host = null;
+        }
+
         public override void Dispose()
         {
             if (Host != null)
             {
-                RunUntil(() => false, 0.3);
-                Host.Stop();
-                Global.timerform.Dispose();
-                Global.notifier.Dispose();
-                Global.notifyIcon.Dispose();
+                Shutdown();
             }
             base.Dispose();
         }

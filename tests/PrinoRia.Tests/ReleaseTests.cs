@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace PrinoRia.Tests
+{
+    public class ReleaseTests
+    {
+        private static AddInRun GatherTwo(bool sendDigest)
+        {
+            AddInRun run = new AddInRun();
+            run.Sql("INSERT INTO tblSettings (name, value) VALUES ('senddigest', '" + (sendDigest ? "1" : "0") + "');");
+            run.AddDigest("News", 0, 1, "@newsletter.example");
+            run.Start();
+            run.Inbox.Deliver(Sandbox.Eml("Weekly <news@newsletter.example>", "Weekly news", "Plenty of news."));
+            run.Inbox.Deliver(Sandbox.Eml("Tips <tips@newsletter.example>", "Garden tips", "Plant tulips."));
+            Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Digests).Length == 2));
+            return run;
+        }
+
+        private static void MakeDue(DigestItem digest)
+        {
+            digest.lastreleasetime = PrinoRiaAddIn.ToUnixTime(DateTime.Now.AddHours(-2));
+            Global.digester.EditDigest(digest);
+        }
+
+        private static bool IsDigest(string subject)
+        {
+            return subject.StartsWith("Digest `News`");
+        }
+
+        [Fact]
+        public void DueDigestBecomesOneMessageInInbox()
+        {
+            using (AddInRun run = GatherTwo(false))
+            {
+                MakeDue(run.Digest("News"));
+                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+
+                Outlook.MailItem digest = run.Inbox.Items.Cast<Outlook.MailItem>().Single();
+                Assert.True(IsDigest(digest.Subject));
+                Assert.Contains("Weekly news", digest.HTMLBody);
+                Assert.Contains("Garden tips", digest.HTMLBody);
+                Assert.Contains("news@newsletter.example", digest.HTMLBody);
+                Assert.Contains("tips@newsletter.example", digest.HTMLBody);
+                Assert.Contains("Plant tulips.", digest.HTMLBody);
+                Assert.Equal(2, digest.Attachments.Count);
+                Assert.Empty(AddInRun.Subjects(run.Digests));
+                Assert.Equal(2, AddInRun.Subjects(run.Folder("Deleted Items")).Length);
+                Assert.Equal(2L, run.Scalar("SELECT count(*) FROM tblEmails WHERE released = 1"));
+                Assert.Equal(1L, run.Scalar("SELECT count(*) FROM tblDigestReleases"));
+                Assert.Equal(1L, run.Scalar("SELECT releasecount FROM tblDigests WHERE name = 'News'"));
+            }
+        }
+
+        [Fact]
+        public void SentDigestLandsInSentItemsAndItsArrivalBringsDigestNotifier()
+        {
+            using (AddInRun run = GatherTwo(true))
+            {
+                MakeDue(run.Digest("News"));
+                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+                Assert.True(run.RunUntil(() => Application.OpenForms.OfType<DigestNotifier>().Any()));
+
+                string subject = AddInRun.Subjects(run.Inbox).Single();
+                Assert.Equal(new[] { subject }, AddInRun.Subjects(run.Folder("Sent Items")));
+                Assert.Equal(subject, Application.OpenForms.OfType<DigestNotifier>().Single().digestcaptionlabel.Text);
+                Assert.False(Global.notifier.Visible);
+                Assert.Empty(AddInRun.Subjects(run.Digests));
+            }
+        }
+
+        [Fact]
+        public void DigestNotDueAndDisabledDigestStay()
+        {
+            using (AddInRun run = new AddInRun())
+            {
+                run.AddDigest("News", 0, 1, "@newsletter.example");
+                run.AddDigest("Shop", 0, 1, "@shop.example");
+                run.Start();
+                run.Inbox.Deliver(Sandbox.Eml("news@newsletter.example", "Weekly news"));
+                run.Inbox.Deliver(Sandbox.Eml("sales@shop.example", "Sale"));
+                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Digests).Length == 2));
+                DigestItem shop = run.Digest("Shop");
+                shop.Enabled = false;
+                MakeDue(shop);
+
+                run.RunUntil(() => false, 1.5);
+
+                Assert.Equal(2, AddInRun.Subjects(run.Digests).Length);
+                Assert.Empty(AddInRun.Subjects(run.Inbox));
+            }
+        }
+
+        [Fact]
+        public void DueDigestWaitsWhileOfflineAndIsReleasedOnceOnline()
+        {
+            using (AddInRun run = GatherTwo(false))
+            {
+                Outlook.NameSpace session = run.Host.Outlook.GetNamespace("MAPI");
+                session.Offline = true;
+                MakeDue(run.Digest("News"));
+                Assert.True(run.RunUntil(() => run.Digest("News").delayedRelease));
+                run.RunUntil(() => false, 0.5);
+                Assert.Empty(AddInRun.Subjects(run.Inbox));
+
+                session.Offline = false;
+                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+                Assert.False(run.Digest("News").delayedRelease);
+            }
+        }
+
+        [Fact]
+        public void SetTimeDigestOverdueWhileOutlookWasClosedIsReleasedAfterLogon()
+        {
+            using (AddInRun run = new AddInRun())
+            {
+                run.Sql("INSERT INTO tblSettings (name, value) VALUES ('senddigest', '0');");
+                run.Sql("INSERT INTO tblDigests (name, sheduletype, enabled, timemask, lastreleasetime, releasecount) VALUES ('News', 1, 1, '0 0 0,1,2,3,4,5,6 *', 0, 0);");
+                run.Sql("INSERT INTO tblRules (type, criteria, operator, value, digestid) VALUES (0, 0, 1, '@newsletter.example', (SELECT max(id) FROM tblDigests));");
+                run.Start();
+                run.Inbox.Deliver(Sandbox.Eml("news@newsletter.example", "Weekly news"));
+                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Digests).Length == 1));
+
+                run.Restart();
+
+                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+                Assert.Empty(AddInRun.Subjects(run.Digests));
+            }
+        }
+    }
+}
