@@ -1006,6 +1006,7 @@ namespace PrinoRia
                 {
                     if (mail.Attachments.Count > 0)
                     {
+                        msgSize = 0;
                         foreach (Outlk.Attachment attmnt in mail.Attachments)
                         {
                             msgSize = msgSize + (int)attmnt.Size;

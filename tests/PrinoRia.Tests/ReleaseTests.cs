@@ -26,6 +26,12 @@ namespace PrinoRia.Tests
             Global.digester.EditDigest(digest);
         }
 
+        // The digest message is in the Inbox and the release's worker has finished.
+        private static bool Released(AddInRun run)
+        {
+            return AddInRun.Subjects(run.Inbox).Any(IsDigest) && !run.Digest("News").releaseBusy;
+        }
+
         private static bool IsDigest(string subject)
         {
             return subject.StartsWith("Digest `News`");
@@ -37,7 +43,7 @@ namespace PrinoRia.Tests
             using (AddInRun run = GatherTwo(false))
             {
                 MakeDue(run.Digest("News"));
-                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+                Assert.True(run.RunUntil(() => Released(run)));
 
                 Outlook.MailItem digest = run.Inbox.Items.Cast<Outlook.MailItem>().Single();
                 Assert.True(IsDigest(digest.Subject));
@@ -61,7 +67,7 @@ namespace PrinoRia.Tests
             using (AddInRun run = GatherTwo(true))
             {
                 MakeDue(run.Digest("News"));
-                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+                Assert.True(run.RunUntil(() => Released(run)));
                 Assert.True(run.RunUntil(() => Application.OpenForms.OfType<DigestNotifier>().Any()));
 
                 string subject = AddInRun.Subjects(run.Inbox).Single();
@@ -107,7 +113,7 @@ namespace PrinoRia.Tests
                 Assert.Empty(AddInRun.Subjects(run.Inbox));
 
                 session.Offline = false;
-                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+                Assert.True(run.RunUntil(() => Released(run)));
                 Assert.False(run.Digest("News").delayedRelease);
             }
         }
@@ -126,7 +132,7 @@ namespace PrinoRia.Tests
 
                 run.Restart();
 
-                Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Inbox).Any(IsDigest)));
+                Assert.True(run.RunUntil(() => Released(run)));
                 Assert.Empty(AddInRun.Subjects(run.Digests));
             }
         }
