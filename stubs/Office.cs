@@ -92,7 +92,6 @@ namespace Microsoft.Office.Core
     [ComVisible(true)]
     public interface IRibbonUI
     {
-        void Invalidate();
     }
 
     // What Office does with an add-in's ribbon: reads its XML and calls the method that customUI's onLoad names.
@@ -107,13 +106,6 @@ namespace Microsoft.Office.Core
                 extensibility.GetType().GetMethod(onLoad, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(extensibility, new object[] { this });
             }
-        }
-
-        public int InvalidateCount { get; private set; }
-
-        public void Invalidate()
-        {
-            InvalidateCount++;
         }
     }
 }

@@ -382,8 +382,6 @@ namespace Microsoft.Office.Interop.Outlook
             this.list = list;
         }
 
-        public int Count { get { return list.Count; } }
-
         public IEnumerator GetEnumerator()
         {
             return list.ToArray().GetEnumerator();
@@ -526,8 +524,6 @@ namespace Microsoft.Office.Interop.Outlook
         {
             this.folder = folder;
         }
-
-        public int Count { get { return List.Count; } }
 
         public object Add(object Type)
         {
@@ -991,8 +987,6 @@ namespace Microsoft.Office.Interop.Outlook
     public class Selection : IEnumerable
     {
         internal readonly List<object> List = new List<object>();
-
-        public int Count { get { return List.Count; } }
 
         public IEnumerator GetEnumerator()
         {

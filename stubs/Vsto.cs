@@ -59,30 +59,23 @@ namespace Microsoft.Office.Tools
 {
     using Microsoft.VisualStudio.Tools.Applications;
 
+    // The add-in makes no task panes: the collection stays empty, with nothing to initialize or dispose.
     public class CustomTaskPaneCollection : IDisposable
     {
-        private readonly List<object> panes = new List<object>();
-
         public CustomTaskPaneCollection(IHostItemProvider hostItemProvider, IServiceProvider hostContext, string primaryCookie, object container, string identifier)
         {
         }
 
-        public int Count { get { return panes.Count; } }
-        public bool Initializing { get; private set; }
-
         public void BeginInit()
         {
-            Initializing = true;
         }
 
         public void EndInit()
         {
-            Initializing = false;
         }
 
         public void Dispose()
         {
-            panes.Clear();
         }
     }
 }
