@@ -37,7 +37,6 @@ namespace PrinoRia
 
                 Global.Settings = new List<SettingItem>();
                 Global.IDsExceptions = new List<string>();
-                Global.ReleasesList = new List<Release>();
                 Global.lastEmailsList = new List<Outlook.MailItem>();
                 Global.digestFolders = new List<DigestFolder>();
                 MoveTasks = new List<MoveTask>();
