@@ -25,6 +25,7 @@ namespace PrinoRia.Tests
         {
             using (Sandbox box = new Sandbox())
             {
+                box.SetFolders();
                 box.Run("Installer.exe", "check");
                 string start = box.GetRegistry(PrinoRiaKey, "0xb0");
                 string end = box.GetRegistry(PrinoRiaKey, "0xb1");
