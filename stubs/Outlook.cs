@@ -634,7 +634,10 @@ namespace Microsoft.Office.Interop.Outlook
             get { return Encoding.UTF8.GetByteCount(Subject + Body + HTMLBody) + Attachments.List.Sum(a => a.Size); }
         }
 
-        internal NameSpace Session { get { return (folder ?? target) != null ? (folder ?? target).Store.Session : null; } }
+        // The folder the item is in, or, before its first Save, the folder it will land in.
+        private MAPIFolder Home { get { return folder ?? target; } }
+
+        internal NameSpace Session { get { return Home != null ? Home.Store.Session : null; } }
 
         public void Save()
         {
@@ -663,7 +666,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public void Delete()
         {
-            MAPIFolder deleted = (folder ?? target).Store.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
+            MAPIFolder deleted = Home.Store.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
             if (folder == deleted)
             {
                 lock (Session.Sync)
@@ -680,7 +683,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public void Send()
         {
-            Store store = SendUsingAccount != null && SendUsingAccount.DeliveryStore != null ? SendUsingAccount.DeliveryStore : (folder ?? target).Store;
+            Store store = SendUsingAccount != null && SendUsingAccount.DeliveryStore != null ? SendUsingAccount.DeliveryStore : Home.Store;
             if (SenderEmailAddress == null && SendUsingAccount != null)
             {
                 SenderName = SendUsingAccount.DisplayName;

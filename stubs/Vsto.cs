@@ -108,13 +108,8 @@ namespace Microsoft.Office.Tools.Outlook
 
         public OutlookAddIn(string primaryCookie, string identifier)
         {
-            PrimaryCookie = primaryCookie;
-            Identifier = identifier;
         }
 
-        public string PrimaryCookie { get; private set; }
-        public string Identifier { get; private set; }
-        public bool Initializing { get; private set; }
         protected IServiceProvider HostContext { get; private set; }
         protected IHostItemProvider ItemProvider { get { return this; } }
         protected ICachedDataProvider DataHost { get { return (ICachedDataProvider)HostContext.GetService(typeof(ICachedDataProvider)); } }
@@ -173,14 +168,13 @@ namespace Microsoft.Office.Tools.Outlook
             return (T)ItemProvider.GetHostObject(primaryType, primaryCookie);
         }
 
+        // Nothing of the add-in is bound to data here: nothing to hold back while it initializes.
         protected void BeginInit()
         {
-            Initializing = true;
         }
 
         protected void EndInit()
         {
-            Initializing = false;
         }
 
         protected virtual void OnStartup()
