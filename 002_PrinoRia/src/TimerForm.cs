@@ -19,6 +19,11 @@ namespace PrinoRia
         public Timer timer11;
         public Timer timer12;
 
+        // A release's worker sets releaseBusy and lastreleasetime only once its thread runs: the overdue duty goes
+        // first, delayed releases are timer7's, and once a duty has handed digests to their release the others wait
+        // for the next pass.
+        private DateTime releaseStarted = DateTime.MinValue;
+
         public TimerForm()
         {
             InitializeComponent();
@@ -68,16 +73,26 @@ namespace PrinoRia
             base.Dispose(disposing);
         }
 
+        private bool ReleaseWaits()
+        {
+            return timer8.Enabled || (DateTime.UtcNow - releaseStarted).TotalMilliseconds < timer1.Interval;
+        }
+
         private void timer1_Tick(object sender, EventArgs e)
         {
             try
             {
+                if (ReleaseWaits())
+                {
+                    return;
+                }
                 for (int i = 0; i < Global.digester.Digests.Count; i++)
                 {
                     DigestItem digest = Global.digester.Digests[i];
-                    if (digest.TimeToRelease(i))
+                    if (digest.TimeToRelease(i) && !digest.releaseBusy && !digest.delayedRelease)
                     {
                         digest.ReleaseDigest();
+                        releaseStarted = DateTime.UtcNow;
                     }
                 }
             }
@@ -133,7 +148,7 @@ namespace PrinoRia
         {
             try
             {
-                if (Global.ns.Offline)
+                if (Global.ns.Offline || ReleaseWaits())
                 {
                     return;
                 }
@@ -145,6 +160,7 @@ namespace PrinoRia
                         digest.delayedRelease = false;
                         Global.digester.EditDigest(digest);
                         digest.ReleaseDigest();
+                        releaseStarted = DateTime.UtcNow;
                     }
                 }
             }
@@ -160,6 +176,7 @@ namespace PrinoRia
             try
             {
                 Global.digester.ReleaseOverdueTimePredefinedDigests();
+                releaseStarted = DateTime.UtcNow;
             }
             catch (Exception exc)
             {

@@ -115,6 +115,9 @@ namespace PrinoRia.Tests
                 session.Offline = false;
                 Assert.True(run.RunUntil(() => Released(run)));
                 Assert.False(run.Digest("News").delayedRelease);
+                run.RunUntil(() => false, 1);
+                Assert.Single(AddInRun.Subjects(run.Inbox));
+                Assert.Equal(1L, run.Scalar("SELECT count(*) FROM tblDigestReleases"));
             }
         }
 
@@ -133,7 +136,38 @@ namespace PrinoRia.Tests
                 run.Restart();
 
                 Assert.True(run.RunUntil(() => Released(run)));
+                run.RunUntil(() => false, 1);
                 Assert.Empty(AddInRun.Subjects(run.Digests));
+                Assert.Single(AddInRun.Subjects(run.Inbox));
+                Assert.Equal(1L, run.Scalar("SELECT count(*) FROM tblDigestReleases"));
+            }
+        }
+
+        // A new Outlook process, as a user starts it: its release check and its overdue duty find the digest due in
+        // the same pass, while the first release's worker is still starting.
+        [Fact]
+        public void SetTimeDigestDueInTheMinuteOfLogonIsReleasedOnce()
+        {
+            using (Sandbox box = new Sandbox())
+            {
+                box.SetFolders();
+                box.Run("Installer.exe", "install");
+                while (DateTime.Now.Second > 45)
+                {
+                    System.Threading.Thread.Sleep(500);
+                }
+                box.Scalar("INSERT INTO tblSettings (name, value) VALUES ('senddigest', '0');");
+                box.Scalar("INSERT INTO tblDigests (name, sheduletype, enabled, timemask, lastreleasetime, releasecount) VALUES ('Family', 1, 1, '" + DateTime.Now.Minute + " " + DateTime.Now.Hour + " 0,1,2,3,4,5,6 *', 0, 0);");
+                box.Scalar("INSERT INTO tblRules (type, criteria, operator, value, digestid) VALUES (0, 0, 1, '@family.example', 1);");
+                string mail = System.IO.Path.Combine(box.Root, "mail");
+                System.IO.Directory.CreateDirectory(mail);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(mail, "1.eml"), Sandbox.Eml("mum@family.example", "Sunday lunch"));
+
+                box.Run("OutlookHost.exe", "8", mail);
+
+                Assert.Single(box.SavedFolder("Inbox"));
+                Assert.StartsWith("Digest `Family`", box.SavedFolder("Inbox")[0]);
+                Assert.Equal(1L, box.Scalar("SELECT count(*) FROM tblDigestReleases"));
             }
         }
     }

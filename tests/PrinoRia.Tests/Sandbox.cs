@@ -159,9 +159,16 @@ namespace PrinoRia.Tests
         {
             Host = new Host();
             Host.Start();
-            foreach (Timer timer in new Timer[] { Global.timerform.timer1, Global.timerform.timer4, Global.timerform.timer5, Global.timerform.timer7, Global.timerform.timer8 })
+            // shorter passes, still ticking from one moment as at start-up
+            Timer[] timers = new Timer[] { Global.timerform.timer1, Global.timerform.timer4, Global.timerform.timer5, Global.timerform.timer7, Global.timerform.timer8 };
+            foreach (Timer timer in timers)
             {
+                timer.Enabled = false;
                 timer.Interval = 200;
+            }
+            foreach (Timer timer in timers)
+            {
+                timer.Enabled = true;
             }
         }
 
