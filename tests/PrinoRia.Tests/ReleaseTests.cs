@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -159,9 +160,9 @@ namespace PrinoRia.Tests
                 box.Scalar("INSERT INTO tblSettings (name, value) VALUES ('senddigest', '0');");
                 box.Scalar("INSERT INTO tblDigests (name, sheduletype, enabled, timemask, lastreleasetime, releasecount) VALUES ('Family', 1, 1, '" + DateTime.Now.Minute + " " + DateTime.Now.Hour + " 0,1,2,3,4,5,6 *', 0, 0);");
                 box.Scalar("INSERT INTO tblRules (type, criteria, operator, value, digestid) VALUES (0, 0, 1, '@family.example', 1);");
-                string mail = System.IO.Path.Combine(box.Root, "mail");
-                System.IO.Directory.CreateDirectory(mail);
-                System.IO.File.WriteAllText(System.IO.Path.Combine(mail, "1.eml"), Sandbox.Eml("mum@family.example", "Sunday lunch"));
+                string mail = Path.Combine(box.Root, "mail");
+                Directory.CreateDirectory(mail);
+                File.WriteAllText(Path.Combine(mail, "1.eml"), Sandbox.Eml("mum@family.example", "Sunday lunch"));
 
                 box.Run("OutlookHost.exe", "8", mail);
 
