@@ -937,6 +937,10 @@ namespace Microsoft.Office.Interop.Outlook
         public Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null)
         {
             MailItem mail = Source as MailItem;
+            if (mail == null && Type is OlAttachmentType && (OlAttachmentType)Type == OlAttachmentType.olEmbeddeditem)
+            {
+                throw new COMException("Only an Outlook item can be embedded: " + Source);
+            }
             string name = DisplayName as string ?? (mail != null ? mail.Subject + ".msg" : Path.GetFileName((string)Source));
             return Add(new Attachment(name, mail != null ? mail.ToBytes() : File.ReadAllBytes((string)Source)));
         }

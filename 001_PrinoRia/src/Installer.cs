@@ -59,8 +59,8 @@ public class Installer
 
         try
         {
-            double minutes = ticks / 1000.0d / 60.0d;
-            double seconds = ticks / 1000.0d;
+            double minutes = ticks / 1000.0d / 60.0d % 60.0d;
+            double seconds = ticks / 1000.0d % 60.0d;
             double hours = ticks / 1000.0d / 60.0d / 60.0d;
 
             s = string.Format("{0:00}:{1:00}:{2:0.###}", (long ) hours, (long ) minutes, seconds);
@@ -113,6 +113,7 @@ public class Installer
             SQLiteConnection conn = new SQLiteConnection("Data Source=" + Filename + ";Version=3;New=False;Compress=False;");
             conn.Open();
 
+            using (conn)
             if (conn.State == ConnectionState.Open)
             {
                 using(SQLiteCommand command = conn.CreateCommand())
@@ -658,9 +659,9 @@ public class Installer
                         {
                             key = Registry.CurrentUser.CreateSubKey(subkeyString);
 
-                            int ispop = (int)key.GetValue("IMAP Port", -1);
+                            object ispop = key.GetValue("IMAP Port", null);
 
-                            if (ispop != -1)
+                            if (ispop != null)
                             {
                                 key.SetValue("EnablePurgeOnSwitch", value, RegistryValueKind.DWord);
                             }
@@ -749,7 +750,7 @@ public class Installer
                     {
                         if (!File.Exists(nv + "prinoria.db"))
                         {
-                            File.Copy(nv + "prinoria.db", ov + "prinoria.db");
+                            File.Copy(ov + "prinoria.db", nv + "prinoria.db");
                         }
 
                     }
@@ -848,7 +849,7 @@ public class Installer
                 }
 
                 DigestFolder d1 = new DigestFolder();
-                d1.ID = digestFolder.EntryID;
+                d1.ID = (digestFolder != null) ? digestFolder.EntryID : null;
                 d1.ParentID = inbox.EntryID;
                 d1.Folder = digestFolder;
                 d1.Inbox = inbox;
@@ -893,7 +894,7 @@ public class Installer
                             }
 
                             DigestFolder dd = new DigestFolder();
-                            dd.ID = digestFolder.EntryID;
+                            dd.ID = (digestFolder != null) ? digestFolder.EntryID : null;
                             dd.ParentID = folder4.EntryID;
                             dd.Folder = digestFolder;
                             dd.Inbox = folder4;
@@ -914,6 +915,7 @@ public class Installer
                             #endregion general
                         }
                     }
+                }
 
                     for (int i = 0; i < Global.digestFolders.Count; i++)
                     {
@@ -1021,7 +1023,6 @@ public class Installer
                     Global.digester.LoadDigests();
 
                     Logger.Log("Digests count: " + Global.digester.Digests.Count);
-                }
             }
 
         }

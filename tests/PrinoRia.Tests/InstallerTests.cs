@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace PrinoRia.Tests
@@ -64,6 +65,7 @@ namespace PrinoRia.Tests
                 box.SetRegistry(Preferences, "PlaySound", 1);
                 box.SetRegistry(Preferences, "ShowEnvelope", 1);
                 box.SetRegistry("Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows Messaging Subsystem\\Profiles", "DefaultProfile", "Outlook");
+                box.SetRegistry(Profile + "00000001", "IMAP Port", new byte[] { 143, 0, 0, 0 });
                 box.SetRegistry(Profile + "00000002", "IMAP Port", 143);
                 box.SetRegistry(Profile + "00000003", "POP3 Port", 110);
 
@@ -72,6 +74,7 @@ namespace PrinoRia.Tests
                 Assert.True(File.Exists(box.Db));
                 Assert.Equal("0", box.GetRegistry(Preferences, "PlaySound"));
                 Assert.Equal("0", box.GetRegistry(Preferences, "ShowEnvelope"));
+                Assert.Equal("1", box.GetRegistry(Profile + "00000001", "EnablePurgeOnSwitch"));
                 Assert.Equal("1", box.GetRegistry(Profile + "00000002", "EnablePurgeOnSwitch"));
                 Assert.Null(box.GetRegistry(Profile + "00000003", "EnablePurgeOnSwitch"));
 
@@ -79,6 +82,11 @@ namespace PrinoRia.Tests
                 string mailbox = box.Run("OutlookHost.exe", "2", Path.Combine(box.Root, "mail"));
 
                 Assert.Contains("\\Inbox\n    Lunch today?\n\\\\alice@example.com\\Inbox\\Digests\n    Weekly news\n", mailbox.Replace("\r", ""));
+
+                // installed again into an install folder without the database: it gets the settings folder's
+                File.Delete(box.Install + "\\prinoria.db");
+                box.Run("Installer.exe", "install");
+                Assert.True(File.Exists(box.Install + "\\prinoria.db"));
             }
         }
 
@@ -117,10 +125,15 @@ namespace PrinoRia.Tests
                 box.SetFolders();
                 box.Run("Installer.exe", "install");
                 AddDigest(box);
+                File.WriteAllText(box.Mailbox, "<mailbox><account name=\"alice@example.com\" smtp=\"alice@example.com\" type=\"olImap\"/>" +
+                    "<account name=\"bob@example.com\" smtp=\"bob@example.com\" type=\"olImap\"/></mailbox>");
                 box.Run("OutlookHost.exe", "2", Path.Combine(box.Root, "mail"));
                 Assert.Equal(new[] { "Weekly news" }, box.SavedFolder("Inbox/Digests"));
 
                 box.Run("Installer.exe", "release");
+
+                // the digest folders of both stores are gathered once
+                Assert.EndsWith("Digest folders: 2", File.ReadAllLines(box.Settings + "\\installer.log").Single(line => line.Contains("Digest folders:")));
 
                 Assert.Empty(box.SavedFolder("Inbox/Digests"));
                 Assert.Equal(2, box.SavedFolder("Inbox").Length);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
@@ -9,6 +11,41 @@ namespace PrinoRia.Tests
 {
     public class ReleaseTests
     {
+        private const string ContentId = "http://schemas.microsoft.com/mapi/proptag/0x3712001E";
+        private static readonly string ImageUrl = ServeImage();
+
+        // A web server on this machine that answers every request with the same image, as a newsletter's image host.
+        private static string ServeImage()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            listener.BeginGetContext(Answer, listener);
+            return prefix + "images/tulip.png";
+        }
+
+        private static void Answer(IAsyncResult result)
+        {
+            HttpListener listener = (HttpListener)result.AsyncState;
+            HttpListenerContext context = listener.EndGetContext(result);
+            listener.BeginGetContext(Answer, listener);
+            context.Response.OutputStream.Write(new byte[] { 137, 80, 78, 71 }, 0, 4);
+            context.Response.Close();
+        }
+
+        // The mail's remote image is attached to the digest, whose page shows it from there.
+        private static void AssertImageEmbedded(Outlook.MailItem digest)
+        {
+            Outlook.Attachment image = digest.Attachments[digest.Attachments.Count];
+            Assert.EndsWith("tulip.png", image.FileName);
+            Assert.Equal(4, image.Size);
+            Assert.Contains("src=\"cid:" + image.PropertyAccessor.GetProperty(ContentId) + "\"", digest.HTMLBody);
+        }
+
         private static AddInRun GatherTwo(bool sendDigest)
         {
             AddInRun run = new AddInRun();
@@ -16,7 +53,8 @@ namespace PrinoRia.Tests
             run.AddDigest("News", 0, 1, "@newsletter.example");
             run.Start();
             run.Inbox.Deliver(Sandbox.Eml("Weekly <news@newsletter.example>", "Weekly news", "Plenty of news."));
-            run.Inbox.Deliver(Sandbox.Eml("Tips <tips@newsletter.example>", "Garden tips", "Plant tulips."));
+            run.Inbox.Deliver("From: Tips <tips@newsletter.example>\r\nTo: alice@example.com\r\nSubject: Garden tips\r\nContent-Type: text/html\r\n\r\n" +
+                "<html><body><p>Plant tulips.</p><img src=\"" + ImageUrl + "\"></body></html>\r\n");
             Assert.True(run.RunUntil(() => AddInRun.Subjects(run.Digests).Length == 2));
             return run;
         }
@@ -53,7 +91,8 @@ namespace PrinoRia.Tests
                 Assert.Contains("news@newsletter.example", digest.HTMLBody);
                 Assert.Contains("tips@newsletter.example", digest.HTMLBody);
                 Assert.Contains("Plant tulips.", digest.HTMLBody);
-                Assert.Equal(2, digest.Attachments.Count);
+                Assert.Equal(3, digest.Attachments.Count);
+                AssertImageEmbedded(digest);
                 Assert.Empty(AddInRun.Subjects(run.Digests));
                 Assert.Equal(2, AddInRun.Subjects(run.Folder("Deleted Items")).Length);
                 Assert.Equal(2L, run.Scalar("SELECT count(*) FROM tblEmails WHERE released = 1"));
@@ -73,6 +112,7 @@ namespace PrinoRia.Tests
 
                 string subject = AddInRun.Subjects(run.Inbox).Single();
                 Assert.Equal(new[] { subject }, AddInRun.Subjects(run.Folder("Sent Items")));
+                AssertImageEmbedded(run.Folder("Sent Items").Items.Cast<Outlook.MailItem>().Single());
                 Assert.Equal(subject, Application.OpenForms.OfType<DigestNotifier>().Single().digestcaptionlabel.Text);
                 Assert.False(Global.notifier.Visible);
                 Assert.Empty(AddInRun.Subjects(run.Digests));

@@ -62,7 +62,8 @@ namespace PrinoRia.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             XElement values = File.Exists(file) ? XElement.Load(file) : new XElement("values");
             values.Elements("value").Where(v => (string)v.Attribute("name") == name).Remove();
-            values.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", value is int ? "int" : "string"), value));
+            values.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", value is int ? "int" : value is byte[] ? "bytearray" : "string"),
+                value is byte[] ? Convert.ToBase64String((byte[])value) : value));
             values.Save(file);
         }
 

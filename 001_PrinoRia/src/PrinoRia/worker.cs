@@ -35,6 +35,7 @@ namespace PrinoRia
                     Thread.Sleep(5);
                     if ((Global.digester.Digests[digestIndex].Emails[i].ParentID.Equals(ParentID)) && (Global.digester.Digests[digestIndex].Emails[i].Released == false))
                     {
+                        msg = null;
                         try
                         {
                             msg = (MailItem)OutlookNS.GetItemFromID(Global.digester.Digests[digestIndex].Emails[i].EntryID, Type.Missing);
@@ -283,6 +284,7 @@ namespace PrinoRia
                     int i = 0;
                     foreach (Microsoft.Office.Interop.Outlook.Recipient recipient in msg.Recipients)
                     {
+                        str2 = "";
                         try
                         {
                             if (recipient != null)
@@ -296,7 +298,7 @@ namespace PrinoRia
                                 {
                                     str2 = "<b>" + recipient.Name + "</b>&nbsp;" + str2;
                                 }
-                                if ((msg.Recipients.Count > 0) && (i > 0) && (i < msg.Recipients.Count))
+                                if ((msg.Recipients.Count > 0) && (i < msg.Recipients.Count - 1))
                                 {
                                     str2 += "<br>\r\n";                                    
                                 }
@@ -385,7 +387,7 @@ namespace PrinoRia
                 }
                 if (GetSubject(msg, out str))
                 {
-                    Headers.Add(Global.localizer.GetString("Mail_Subject") + "<b>" + str + "</b>");
+                    Headers.Add(Global.localizer.GetString("Mail_Subject") + "<b>" + WebUtility.HtmlEncode(str) + "</b>");
                 }
             }
             catch (Exception ex1)
@@ -464,7 +466,9 @@ namespace PrinoRia
             localfilename = "";
             try
             {
-                HttpWebRequest imageRequest = (HttpWebRequest)WebRequest.Create(url);
+                Uri uri = new Uri(url);
+                if ((uri.Scheme != Uri.UriSchemeHttp) && (uri.Scheme != Uri.UriSchemeHttps)) return;
+                HttpWebRequest imageRequest = (HttpWebRequest)WebRequest.Create(uri);
                 imageRequest.Timeout = 10000;
                 imageRequest.ReadWriteTimeout = 10000;
                 imageRequest.Proxy = null;
@@ -474,9 +478,9 @@ namespace PrinoRia
                 if (temppath[temppath.Length - 1] != '\\') temppath += "\\";
                 using (Stream responseStream = imageRequest.GetResponse().GetResponseStream())
                 {                    
-                    using (Stream fileStream = File.Create(temppath + url.Substring(url.LastIndexOf('/'))))
+                    using (Stream fileStream = File.Create(temppath + Path.GetFileName(uri.LocalPath)))
                     {
-                        localfilename = temppath + url.Substring(url.LastIndexOf('/'));
+                        localfilename = temppath + Path.GetFileName(uri.LocalPath);
                         StreamHelper.CopyTo(responseStream, fileStream);
                     }
                 }
@@ -711,7 +715,7 @@ namespace PrinoRia
                 }
 
                 var distinctStrings = new List<string>();
-                var uniqueHash = new HashSet<string>();
+                var uniqueHash = new HashSet<string>(StringComparer.CurrentCultureIgnoreCase);
                 foreach (var item in listOfStrings)
                 {
                     if (uniqueHash.Add(item))
@@ -741,7 +745,7 @@ namespace PrinoRia
                 {
                     string strsubjh = "";
                     string strsubjt = "";
-                    strsubjh = rs.Subject;
+                    strsubjh = WebUtility.HtmlEncode(rs.Subject);
                     strsubjt = rs.Subject;
                     if (rs.count > 1)
                     {
@@ -1094,6 +1098,7 @@ list += "</tr>\r\n";
                     {
                         recipients.Clear();
                         ToList.Clear();
+                        dates.Clear();
                         PrinoRiaAddIn.GetInboxEntryIds();
 
                         embeddedImages.Clear();
@@ -1155,6 +1160,7 @@ list += "</tr>\r\n";
                                         foreach (EmailItem email in list)
                                         {
                                             mailitem = null;
+                                            bool attached = false;
                                             try
                                             {
                                                 mailitem = (MailItem)OutlookNS.GetItemFromID(email.EntryID,
@@ -1213,6 +1219,7 @@ list += "</tr>\r\n";
                                                                 mailitem.Subject + ".eml");
                                                             re.name = re.Subject + ".eml";
                                                             re.AttachIndex = att.Index;
+                                                            attached = true;
                                                         }
                                                         catch (Exception ex)
                                                         {
@@ -1271,6 +1278,7 @@ list += "</tr>\r\n";
                                                 Logger.Log(ex);
                                             }                                            
 
+                                            if (mailitem != null && !attached) continue;
                                             try
                                             {
                                                 EmailItem eit = new EmailItem();
@@ -1313,7 +1321,7 @@ list += "</tr>\r\n";
                                                 try
                                                 {
                                                     Microsoft.Office.Interop.Outlook.PropertyAccessor propAccessor = msgDigest.PropertyAccessor;
-                                                    string stDate = string.Format("{0:ddd, dd MMM yyyy hh:mm:ss}{1}", DateTime.Now.ToLocalTime(), DateTime.Now.ToLocalTime().ToString("%K").Replace(":", ""));
+                                                    string stDate = string.Format("{0:ddd, dd MMM yyyy HH:mm:ss}{1}", DateTime.Now.ToLocalTime(), DateTime.Now.ToLocalTime().ToString("%K").Replace(":", ""));
                                                     propAccessor.SetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/X-PRINORIA-DATE", stDate);
                                                     stDate = (string)propAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/X-PRINORIA-DATE");
                                                     Logger.Log("X-PRINORIA-DATE: " + stDate);
@@ -1322,6 +1330,30 @@ list += "</tr>\r\n";
                                                 {
                                                     Logger.Log(ex);
                                                 }                                                
+                                                try
+                                                {
+                                                    foreach (EmbeddedImage image in embeddedImages)
+                                                    {
+                                                        try
+                                                        {
+                                                            msgDigest.Attachments.Add(image.LocalFilename, OlAttachmentType.olByValue, Type.Missing, Type.Missing);
+                                                            Microsoft.Office.Interop.Outlook.PropertyAccessor propAccessor = msgDigest.Attachments[msgDigest.Attachments.Count].PropertyAccessor;
+                                                            if (propAccessor != null)
+                                                            {
+                                                                propAccessor.SetProperty(Worker.SchemaPR_ATTACH_CONTENT_ID, image.ContentID);
+                                                                propAccessor = null;
+                                                            }
+                                                        }
+                                                        catch (Exception ex)
+                                                        {
+                                                            Logger.Log(ex);
+                                                        }
+                                                    }
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    Logger.Log(ex);
+                                                }
                                                 msgDigest.Save();                                                
                                                 MailItem movedItem = null;
                                                 if (Global.SendDigest == false)
@@ -1353,54 +1385,30 @@ list += "</tr>\r\n";
                                                 else
                                                 {
                                                     Logger.Log("sendviaaccount: " + releaseaccount.SmtpAddress);
-                                                    try
-                                                    {
-                                                        foreach (EmbeddedImage image in embeddedImages)
-                                                        {
-                                                            try
-                                                            {
-                                                                msgDigest.Attachments.Add(image.LocalFilename, OlAttachmentType.olEmbeddeditem, Type.Missing, Type.Missing);
-                                                                Microsoft.Office.Interop.Outlook.PropertyAccessor propAccessor = msgDigest.Attachments[msgDigest.Attachments.Count].PropertyAccessor;
-                                                                if (propAccessor != null)
-                                                                {
-                                                                    propAccessor.SetProperty(Worker.SchemaPR_ATTACH_CONTENT_ID, image.ContentID);
-                                                                    propAccessor = null;
-                                                                }
-                                                            }
-                                                            catch (Exception ex)
-                                                            {
-                                                                Logger.Log(ex);
-                                                            }
-                                                        }
-                                                    }
-                                                    catch (Exception ex)
-                                                    {
-                                                        Logger.Log(ex);
-                                                    }
                                                     msgDigest.SendUsingAccount = releaseaccount;
                                                     msgDigest.Send();
-                                                    try
+                                                }
+                                                try
+                                                {
+                                                    foreach (EmbeddedImage image in embeddedImages)
                                                     {
-                                                        foreach (EmbeddedImage image in embeddedImages)
+                                                        try
                                                         {
-                                                            try
+                                                            if (File.Exists(image.LocalFilename))
                                                             {
-                                                                if (File.Exists(image.LocalFilename))
-                                                                {
-                                                                    File.Delete(image.LocalFilename);
-                                                                }
+                                                                File.Delete(image.LocalFilename);
+                                                            }
 
-                                                            }
-                                                            catch (Exception ex)
-                                                            {
-                                                                Logger.Log(ex);
-                                                            }
+                                                        }
+                                                        catch (Exception ex)
+                                                        {
+                                                            Logger.Log(ex);
                                                         }
                                                     }
-                                                    catch (Exception ex)
-                                                    {
-                                                        Logger.Log(ex);
-                                                    }
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    Logger.Log(ex);
                                                 }
                                                 Thread.Sleep(5);
                                                 Release rel = new Release();
