@@ -139,7 +139,8 @@ namespace PrinoRia
                                     " type = " + rule.Type.ToString() +
                                     " AND criteria = " + rule.Criteria.ToString() +
                                     " AND operator = " + rule.Operator.ToString() +
-                                    " AND value = @value;";
+                                    " AND value = @value" +
+                                    " AND digestid = " + rule.DigestID.ToString() + ";";
                                 command.Parameters.AddWithValue("@value", rule.Value.ToString());
                                 SQLiteDataReader reader = command.ExecuteReader();
 
@@ -456,7 +457,7 @@ namespace PrinoRia
                         switch (specificvalue)
                         {
                             case 0: // 15 minutes
-                                if (mins > 15)
+                                if (mins >= 15)
                                 {
                                     return true;
                                 }

@@ -48,10 +48,11 @@ namespace PrinoRia
 
         public void LoadDigests()
         {
+            SQLiteConnection cn = null;
             try
             {
                 Digests.Clear();
-                SQLiteConnection cn = new SQLiteConnection(Global.ConnectionString);
+                cn = new SQLiteConnection(Global.ConnectionString);
                 if (cn == null) return;
                 cn.Open();
 
@@ -96,8 +97,8 @@ namespace PrinoRia
                         digest.lastreleasetime = 0;
                         if (reader.IsDBNull(5) == false)
                         {
-                            float floatvalue = (float)reader.GetFloat(5);
-                            digest.lastreleasetime = (int) floatvalue;
+                            double floatvalue = reader.GetDouble(5);
+                            digest.lastreleasetime = (long) floatvalue;
                         }
                         digest.releasecount = 0;
                         if (reader.IsDBNull(6) == false)
@@ -297,6 +298,10 @@ namespace PrinoRia
             catch (Exception ex)
             {
                 Logger.Log(ex);
+            }
+            finally
+            {
+                if (cn != null) cn.Close();
             }
         }
 
@@ -1388,13 +1393,13 @@ namespace PrinoRia
                                         {
                                             if (DateTime.Now.Hour >= tm.hour[j])
                                             {
-                                                if (DateTime.Now.Minute >= tm.minute[j])
+                                                if ((DateTime.Now.Hour > tm.hour[j]) || (DateTime.Now.Minute >= tm.minute[j]))
                                                 {
                                                     try
                                                     {
                                                         if (item.releaseBusy)
                                                         {
-                                                            return;
+                                                            continue;
                                                         }
                                                         if (item.Emails == null)
                                                         {
@@ -1411,6 +1416,7 @@ namespace PrinoRia
                                                         myWorker.SetDigestID(item.ID);
                                                         myThread.Start();
                                                         while (!(myThread.IsAlive));
+                                                        break;
                                                     }
                                                     catch (Exception ex)
                                                     {

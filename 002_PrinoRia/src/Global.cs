@@ -84,6 +84,7 @@ namespace PrinoRia
                 if (key != null)
                 {
                     s = (string)(key.GetValue("", ""));
+                    key.Close();
                 }
             }
             catch (System.Exception ex)

@@ -140,11 +140,11 @@ namespace PrinoRia
 
 
                 case 2067: //Dutch
-                    ci = new CultureInfo("da");
+                    ci = new CultureInfo("nl");
 					break;
 
 				case 1043: //Dutch
-                    ci = new CultureInfo("da");
+                    ci = new CultureInfo("nl");
 					break;
 
 				default :
@@ -370,7 +370,8 @@ namespace PrinoRia
 			{
 				GroupBox groupBox = control as GroupBox;
 				
-				groupBox.Text = Global.localizer.GetString( form.Name + "." + groupBox.Name + ".Text" );
+				string text = Global.localizer.GetString( form.Name + "." + groupBox.Name + ".Text" );
+				if( text.Length > 0 ) groupBox.Text = text;
 
 				for( int i = 0; i < groupBox.Controls.Count; i ++ )
 				{
@@ -442,7 +443,8 @@ namespace PrinoRia
 		{
 			try
 			{
-				form.Text = GetString( form.Name + ".Caption" );
+				string caption = GetString( form.Name + ".Caption" );
+				if( caption.Length > 0 ) form.Text = caption;
 
 				Control c;
 				for( int i = 0; i < form.Controls.Count; i ++ )

@@ -108,6 +108,7 @@ namespace PrinoRia
         {
             try
             {
+                Global.Settings.Clear();
                 using (SQLiteConnection conn = new SQLiteConnection(Global.ConnectionString))
                 {
                     conn.Open();
@@ -189,13 +190,13 @@ namespace PrinoRia
                                         comm.Parameters.AddWithValue("@value", setting.Value);
                                         comm.Parameters.AddWithValue("@id", setting.ID);
                                         comm.ExecuteNonQuery();
+                                        setting.Changed = false;
                                     }
                                     catch (Exception exc)
                                     {
                                         Logger.Log(exc);
                                     }
                                 }
-                                setting.Changed = false;
                                 Global.Settings[i] = setting;
                             }
                         }
@@ -1564,8 +1565,8 @@ namespace PrinoRia
                             foreach (string subkey in subkeys)
                             {
                                 OurKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey);
-                                int b = (int)OurKey.GetValue("IMAP Port", -1);
-                                if (b != -1)
+                                object b = OurKey.GetValue("IMAP Port", null);
+                                if (b != null)
                                 {
                                     OurKey.SetValue("EnablePurgeOnSwitch", value, Microsoft.Win32.RegistryValueKind.DWord);
                                 }
@@ -1826,6 +1827,7 @@ namespace PrinoRia
                     if (wres.ResponseUri != null)
                         if (wres.ResponseUri.AbsoluteUri != "")
                             Logger.Log("Tutorial video url (redirected): " + wres.ResponseUri.AbsoluteUri);
+                    wres.Close();
                 }
             }
             catch (Exception exc)

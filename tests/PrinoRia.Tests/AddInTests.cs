@@ -14,8 +14,13 @@ namespace PrinoRia.Tests
         {
             using (AddInRun run = new AddInRun())
             {
+                // Outlook keeps an IMAP account's port as binary
+                Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows Messaging Subsystem\\Profiles").SetValue("DefaultProfile", "Outlook");
+                RegistryKey account = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows Messaging Subsystem\\Profiles\\Outlook\\9375CFF0413111d3B88A00104B2A6676\\00000001");
+                account.SetValue("IMAP Port", new byte[] { 143, 0, 0, 0 }, RegistryValueKind.Binary);
                 run.Start();
 
+                Assert.Equal(1, account.GetValue("EnablePurgeOnSwitch"));
                 Assert.Equal("Digests", run.Digests.Name);
                 Assert.Equal("8", run.Scalar("SELECT value FROM tblSettings WHERE name = 'dbversion'"));
                 Assert.Equal(0L, run.Scalar("SELECT count(*) FROM tblDigestReleases"));
@@ -95,6 +100,8 @@ namespace PrinoRia.Tests
             using (AddInRun run = new AddInRun())
             {
                 run.AddDigest("News", 0, 1, "@newsletter.example");
+                run.AddDigest("Shop", 0, 0, "carol@shop.example");
+                run.Sql("UPDATE tblDigests SET enabled = 0 WHERE name = 'Shop';");
                 run.Start();
                 Outlook.MailItem mail = run.Inbox.Deliver(Sandbox.Eml("carol@shop.example", "Sale"));
                 run.Host.Outlook.ActiveExplorer().AddToSelection(mail);
@@ -107,6 +114,7 @@ namespace PrinoRia.Tests
 
                 Assert.Equal(Global.digester.Digests.Count, popup.Controls.Count);
                 Assert.Equal(1L, run.Scalar("SELECT count(*) FROM tblRules WHERE criteria = 0 AND operator = 0 AND value = 'carol@shop.example' AND digestid = " + id));
+                Assert.Equal(run.Scalar("SELECT id FROM tblRules WHERE value = 'carol@shop.example' AND digestid = " + id), (long)run.Digest("News").Rules.Last().ID);
                 Assert.Equal(id, Global.digester.FilterMessage(mail));
             }
         }

@@ -168,7 +168,9 @@ namespace PrinoRia.Tests
             using (AddInRun run = new AddInRun())
             {
                 run.Sql("INSERT INTO tblSettings (name, value) VALUES ('senddigest', '0');");
-                run.Sql("INSERT INTO tblDigests (name, sheduletype, enabled, timemask, lastreleasetime, releasecount) VALUES ('News', 1, 1, '0 0 0,1,2,3,4,5,6 *', 0, 0);");
+                // set earlier in the day at a later minute of its hour than now (in the first hour, at midnight)
+                string time = DateTime.Now.Hour > 0 ? "59 " + (DateTime.Now.Hour - 1) : "0 0";
+                run.Sql("INSERT INTO tblDigests (name, sheduletype, enabled, timemask, lastreleasetime, releasecount) VALUES ('News', 1, 1, '" + time + " 0,1,2,3,4,5,6 *', 0, 0);");
                 run.Sql("INSERT INTO tblRules (type, criteria, operator, value, digestid) VALUES (0, 0, 1, '@newsletter.example', (SELECT max(id) FROM tblDigests));");
                 run.Start();
                 run.Inbox.Deliver(Sandbox.Eml("news@newsletter.example", "Weekly news"));
