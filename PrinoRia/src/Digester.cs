@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Outlk = Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Data.SQLite;
 using System.Threading;
 
@@ -72,38 +72,37 @@ namespace PrinoRia
                         digest.ID = -1;
                         if (reader.IsDBNull(0) == false)
                         {
-                            digest.ID = (int)reader.GetInt32(0);
+                            digest.ID = reader.GetInt32(0);
                         }
                         digest.Name = "";
                         if (reader.IsDBNull(1) == false)
                         {
-                            digest.Name = (string)reader.GetString(1);
+                            digest.Name = reader.GetString(1);
                         }
                         digest.SheduleType = 0;
                         if (reader.IsDBNull(2) == false)
                         {
-                            digest.SheduleType = (int)reader.GetInt32(2);
+                            digest.SheduleType = reader.GetInt32(2);
                         }
                         digest.Enabled = false;
                         if (reader.IsDBNull(3) == false)
                         {
-                            digest.Enabled = ((int)reader.GetInt32(3) == 1);
+                            digest.Enabled = (reader.GetInt32(3) == 1);
                         }
                         digest.timemask = "0 0 0 0";
                         if (reader.IsDBNull(4) == false)
                         {
-                            digest.timemask = (string)reader.GetString(4);
+                            digest.timemask = reader.GetString(4);
                         }
                         digest.lastreleasetime = 0;
                         if (reader.IsDBNull(5) == false)
                         {
-                            double floatvalue = reader.GetDouble(5);
-                            digest.lastreleasetime = (long) floatvalue;
+                            digest.lastreleasetime = (long)reader.GetDouble(5);
                         }
                         digest.releasecount = 0;
                         if (reader.IsDBNull(6) == false)
                         {
-                            digest.releasecount = (int)reader.GetInt32(6);
+                            digest.releasecount = reader.GetInt32(6);
                         }
 
                         if (digest.lastreleasetime == 0)
@@ -125,32 +124,32 @@ namespace PrinoRia
                         rule.ID = -1;
                         if (reader.IsDBNull(0) == false)
                         {
-                            rule.ID = (int)reader.GetInt32(0);
+                            rule.ID = reader.GetInt32(0);
                         }
                         rule.Type = 0;
                         if (reader.IsDBNull(1) == false)
                         {
-                            rule.Type = (int)reader.GetInt32(1);
+                            rule.Type = reader.GetInt32(1);
                         }
                         rule.Criteria = 0;
                         if (reader.IsDBNull(2) == false)
                         {
-                            rule.Criteria = (int)reader.GetInt32(2);
+                            rule.Criteria = reader.GetInt32(2);
                         }
                         rule.Operator = 0;
                         if (reader.IsDBNull(3) == false)
                         {
-                            rule.Operator = (int)reader.GetInt32(3);
+                            rule.Operator = reader.GetInt32(3);
                         }
                         rule.Value = "";
                         if (reader.IsDBNull(4) == false)
                         {
-                            rule.Value = (string)reader.GetString(4);
+                            rule.Value = reader.GetString(4);
                         }
                         rule.DigestID = 0;
                         if (reader.IsDBNull(5) == false)
                         {
-                            rule.DigestID = (int)reader.GetInt32(5);
+                            rule.DigestID = reader.GetInt32(5);
                         }
 
                         int didx = GetDigestIndexByID(rule.DigestID);
@@ -169,29 +168,29 @@ namespace PrinoRia
                         email.ID = -1;
                         if (reader.IsDBNull(0) == false)
                         {
-                            email.ID = (int)reader.GetInt32(0);
+                            email.ID = reader.GetInt32(0);
                         }
                         email.EntryID = "";
                         if (reader.IsDBNull(1) == false)
                         {
-                            email.EntryID = (string)reader.GetString(1);
+                            email.EntryID = reader.GetString(1);
                         }
                         email.DigestID = -1;
                         if (reader.IsDBNull(2) == false)
                         {
-                            email.DigestID = (int)reader.GetInt32(2);
+                            email.DigestID = reader.GetInt32(2);
                         }
                         email.ParentID = "";
                         if (reader.IsDBNull(3) == false)
                         {
-                            email.ParentID = (string)reader.GetString(3);
+                            email.ParentID = reader.GetString(3);
                         }
                         email.Released = false;
                         try
                         {
                             if (reader.IsDBNull(4) == false)
                             {
-                                email.Released = ((int)reader.GetInt32(4) == 1);
+                                email.Released = (reader.GetInt32(4) == 1);
                             }
                         }
                         catch
@@ -210,25 +209,25 @@ namespace PrinoRia
                     {
                         cmd.CommandText = "SELECT * FROM tblDigestReleases";
                         reader = cmd.ExecuteReader();
-                        string s = "";
-                        string i = "";
+                        string subject = "";
+                        string inboxEntryID = "";
 
                         while (reader.Read())
                         {
-                            s = null;
+                            subject = null;
                             try
                             {
                                 if (reader.IsDBNull(1) == false)
                                 {
-                                    s = (string)reader.GetString(1);
+                                    subject = reader.GetString(1);
                                 }
                                 if (reader.IsDBNull(2) == false)
                                 {
-                                    i = (string)reader.GetString(2);
+                                    inboxEntryID = reader.GetString(2);
                                 }
                                 if (reader.IsDBNull(3) == false)
                                 {
-                                    string t = (string)reader.GetString(3);
+                                    string topics = reader.GetString(3);
                                 }
                             }
                             catch (Exception ex)
@@ -236,11 +235,11 @@ namespace PrinoRia
                                 Logger.Log(ex);
                             }
 
-                            if (s != null && i != null)
+                            if (subject != null && inboxEntryID != null)
                             {
                                 DigestRelease dr = new DigestRelease();
-                                dr.Subject = s;
-                                dr.InboxEntryID = i;
+                                dr.Subject = subject;
+                                dr.InboxEntryID = inboxEntryID;
                                 DigestReleases.Add(dr);
                             }
                         }
@@ -527,7 +526,7 @@ namespace PrinoRia
             return -1;
         }
 
-        private int CheckMessageBy_From(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_From(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
@@ -565,7 +564,7 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_Subject(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_Subject(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
@@ -603,12 +602,12 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_Body(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_Body(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
             {
-                if (mail.DownloadState == Outlk.OlDownloadState.olFullItem)
+                if (mail.DownloadState == Outlook.OlDownloadState.olFullItem)
                 {
                     if (rule.Operator == 0)
                     {
@@ -668,7 +667,7 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_To(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_To(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
@@ -688,7 +687,7 @@ namespace PrinoRia
                         if (mail.Recipients != null &&
                             mail.Recipients.Count > 0)
                         {
-                            foreach (Outlk.Recipient rcp in mail.Recipients)
+                            foreach (Outlook.Recipient rcp in mail.Recipients)
                             {
                                 try
                                 {
@@ -726,7 +725,7 @@ namespace PrinoRia
                         if (mail.Recipients != null &&
                             mail.Recipients.Count > 0)
                         {
-                            foreach (Outlk.Recipient rcp in mail.Recipients)
+                            foreach (Outlook.Recipient rcp in mail.Recipients)
                             {
                                 try
                                 {
@@ -758,7 +757,7 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_CC(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_CC(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
@@ -796,11 +795,11 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_Header(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_Header(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
-            Outlk.PropertyAccessor pa = null;
-            string s = "";
+            Outlook.PropertyAccessor pa = null;
+            string headers = "";
             try
             {
                 try
@@ -815,20 +814,20 @@ namespace PrinoRia
                 {
                     try
                     {
-                        s = (string)pa.GetProperty(
+                        headers = (string)pa.GetProperty(
                             "http://schemas.microsoft.com/mapi/proptag/0x007D001E");
                     }
                     catch (Exception e1)
                     {
                         Logger.Log(e1);
                     }
-                    if (s != null &&
-                        s.Length > 0 &&
+                    if (headers != null &&
+                        headers.Length > 0 &&
                         rule.Value.Length > 0)
                     {
                         if (rule.Operator == 0)
                         {
-                            if (s.ToUpper().Equals(
+                            if (headers.ToUpper().Equals(
                                 rule.Value.ToUpper()))
                             {
                                 digestID = rule.DigestID;
@@ -836,7 +835,7 @@ namespace PrinoRia
                         }
                         else if (rule.Operator == 1)
                         {
-                            if (s.ToUpper().Contains(
+                            if (headers.ToUpper().Contains(
                                 rule.Value.ToUpper()))
                             {
                                 digestID = rule.DigestID;
@@ -853,11 +852,11 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_EntireEmail(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_EntireEmail(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
-            Outlk.PropertyAccessor pa = null;
-            string s = "", s0 = "", s1 = "";
+            Outlook.PropertyAccessor pa = null;
+            string headers = "", body = "", htmlBody = "";
             try
             {
                 try
@@ -872,47 +871,47 @@ namespace PrinoRia
                 {
                     try
                     {
-                        s = (string)pa.GetProperty(
+                        headers = (string)pa.GetProperty(
                             "http://schemas.microsoft.com/mapi/proptag/0x007D001E");
                     }
                     catch (Exception e1)
                     {
                         Logger.Log(e1);
                     }
-                    if (mail.DownloadState == Outlk.OlDownloadState.olFullItem)
+                    if (mail.DownloadState == Outlook.OlDownloadState.olFullItem)
                     {
                         if (mail.Body != null &&
                             mail.Body.Length > 0)
                         {
-                            s0 = mail.Body;
+                            body = mail.Body;
                         }
                         if (mail.HTMLBody != null &&
                             mail.HTMLBody.Length > 0)
                         {
-                            s1 = mail.HTMLBody;
+                            htmlBody = mail.HTMLBody;
                         }
                     }
-                    if (s != null &&
-                        s.Length > 0 &&
+                    if (headers != null &&
+                        headers.Length > 0 &&
                         rule.Value.Length > 0)
                     {
                         if (rule.Operator == 0)
                         {
-                            if (s.ToUpper().Equals(
+                            if (headers.ToUpper().Equals(
                                 rule.Value.ToUpper()))
                             {
                                 digestID = rule.DigestID;
                             }
                             if (digestID == -1)
                             {
-                                if (s0.ToUpper().Equals(
+                                if (body.ToUpper().Equals(
                                 rule.Value.ToUpper()))
                                 {
                                     digestID = rule.DigestID;
                                 }
                                 if (digestID == -1)
                                 {
-                                    if (s1.ToUpper().Equals(
+                                    if (htmlBody.ToUpper().Equals(
                                     rule.Value.ToUpper()))
                                     {
                                         digestID = rule.DigestID;
@@ -922,21 +921,21 @@ namespace PrinoRia
                         }
                         else if (rule.Operator == 1)
                         {
-                            if (s.ToUpper().Contains(
+                            if (headers.ToUpper().Contains(
                                 rule.Value.ToUpper()))
                             {
                                 digestID = rule.DigestID;
                             }
                             if (digestID == -1)
                             {
-                                if (s0.ToUpper().Contains(
+                                if (body.ToUpper().Contains(
                                 rule.Value.ToUpper()))
                                 {
                                     digestID = rule.DigestID;
                                 }
                                 if (digestID == -1)
                                 {
-                                    if (s1.ToUpper().Contains(
+                                    if (htmlBody.ToUpper().Contains(
                                     rule.Value.ToUpper()))
                                     {
                                         digestID = rule.DigestID;
@@ -955,14 +954,14 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_Importance(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_Importance(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
             {
                 if (rule.Operator == 0)
                 {
-                    if (mail.Importance == Outlk.OlImportance.olImportanceHigh)
+                    if (mail.Importance == Outlook.OlImportance.olImportanceHigh)
                     {
                         if (rule.Value != null &&
                             rule.Value.Length > 0 &&
@@ -972,7 +971,7 @@ namespace PrinoRia
                         }
                     }
                     else
-                        if (mail.Importance == Outlk.OlImportance.olImportanceNormal)
+                        if (mail.Importance == Outlook.OlImportance.olImportanceNormal)
                         {
                             if (rule.Value != null &&
                                 rule.Value.Length > 0 &&
@@ -982,7 +981,7 @@ namespace PrinoRia
                             }
                         }
                         else
-                            if (mail.Importance == Outlk.OlImportance.olImportanceLow)
+                            if (mail.Importance == Outlook.OlImportance.olImportanceLow)
                             {
                                 if (rule.Value != null &&
                                     rule.Value.Length > 0 &&
@@ -1001,7 +1000,7 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_AttachmentSize(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_AttachmentSize(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
@@ -1012,9 +1011,9 @@ namespace PrinoRia
                     if (mail.Attachments.Count > 0)
                     {
                         msgSize = 0;
-                        foreach (Outlk.Attachment attmnt in mail.Attachments)
+                        foreach (Outlook.Attachment attmnt in mail.Attachments)
                         {
-                            msgSize = msgSize + (int)attmnt.Size;
+                            msgSize = msgSize + attmnt.Size;
                         }
                     }
                     try
@@ -1059,7 +1058,7 @@ namespace PrinoRia
             return digestID;
         }
 
-        private int CheckMessageBy_Sensitivity(Outlk.MailItem mail, RuleItem rule)
+        private int CheckMessageBy_Sensitivity(Outlook.MailItem mail, RuleItem rule)
         {
             int digestID = -1;
             try
@@ -1068,25 +1067,25 @@ namespace PrinoRia
                 {
                     if (rule.Operator == 0)
                     {
-                        if (mail.Sensitivity == Outlk.OlSensitivity.olNormal &&
+                        if (mail.Sensitivity == Outlook.OlSensitivity.olNormal &&
                             rule.Value.Equals("0"))
                         {
                             digestID = rule.DigestID;
                         }
 
-                        if (mail.Sensitivity == Outlk.OlSensitivity.olPersonal &&
+                        if (mail.Sensitivity == Outlook.OlSensitivity.olPersonal &&
                             rule.Value.Equals("1"))
                         {
                             digestID = rule.DigestID;
                         }
 
-                        if (mail.Sensitivity == Outlk.OlSensitivity.olPrivate &&
+                        if (mail.Sensitivity == Outlook.OlSensitivity.olPrivate &&
                             rule.Value.Equals("2"))
                         {
                             digestID = rule.DigestID;
                         }
 
-                        if (mail.Sensitivity == Outlk.OlSensitivity.olConfidential &&
+                        if (mail.Sensitivity == Outlook.OlSensitivity.olConfidential &&
                             rule.Value.Equals("4"))
                         {
                             digestID = rule.DigestID;
@@ -1103,7 +1102,7 @@ namespace PrinoRia
         }
 
 
-        private int CheckMessageConformsRules(Outlk.MailItem mail, int RuleType)
+        private int CheckMessageConformsRules(Outlook.MailItem mail, int RuleType)
         {
             int digestID = -1;
             try
@@ -1165,12 +1164,12 @@ namespace PrinoRia
             return digestID;
         }
 
-        public int FilterMessage(Outlk.MailItem mail)
+        public int FilterMessage(Outlook.MailItem mail)
         {
             int digestID = -1;
-            int idID, eID;
-            idID = -1;
-            eID = -1;
+            int ruleDigestID, exceptionDigestID;
+            exceptionDigestID = -1;
+            ruleDigestID = -1;
             try
             {
                 if (Global.digester == null) return -1;
@@ -1178,14 +1177,14 @@ namespace PrinoRia
                 if (Global.digester.Digests.Count < 1) return -1;
                 if (mail == null) return -1;
 
-                eID = CheckMessageConformsRules(mail, 0);
-                if (eID != -1)
+                ruleDigestID = CheckMessageConformsRules(mail, 0);
+                if (ruleDigestID != -1)
                 {
-                    idID = CheckMessageConformsRules(mail, 1);
+                    exceptionDigestID = CheckMessageConformsRules(mail, 1);
                 }
-                if (eID != -1 && idID == -1)
+                if (ruleDigestID != -1 && exceptionDigestID == -1)
                 {
-                    digestID = eID;
+                    digestID = ruleDigestID;
                 }
             }
             catch (Exception ex)
