@@ -681,11 +681,11 @@ namespace PrinoRia
 
                             if (dow_success)
                             {
-                                for (int virt_hour = 0; virt_hour < mask.hour.Count; virt_hour++)
+                                for (int hourIndex = 0; hourIndex < mask.hour.Count; hourIndex++)
                                 {
-                                    if (DateTime.Now.Hour == mask.hour[virt_hour])
+                                    if (DateTime.Now.Hour == mask.hour[hourIndex])
                                     {
-                                        if (DateTime.Now.Minute == mask.minute[virt_hour])
+                                        if (DateTime.Now.Minute == mask.minute[hourIndex])
                                         {
                                             return true;
                                         }

@@ -14,7 +14,7 @@ namespace PrinoRia
 		{
 			try
 			{
-				rm = new ResourceManager(resourceName.ToString(), Assembly.GetExecutingAssembly());
+				rm = new ResourceManager(resourceName, Assembly.GetExecutingAssembly());
 
 				switch( LanguageID )
 				{
