@@ -163,7 +163,6 @@ namespace PrinoRia
 
         public static void SaveSettings(string Filename)
         {
-            int dt = Environment.TickCount;
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection(Global.ConnectionString))
@@ -211,7 +210,6 @@ namespace PrinoRia
             {
                 Logger.Log("Cannot connect to SQLite database: " + exc);
             }
-            dt = Environment.TickCount - dt;
         }
 
         public static string GetSetting(string name)
@@ -234,8 +232,7 @@ namespace PrinoRia
                 {
                     try
                     {
-                        SettingItem setting = new SettingItem();
-                        setting = Global.Settings[i];
+                        SettingItem setting = Global.Settings[i];
                         setting.Value = value;
                         setting.Changed = true;
                         Global.Settings[i] = setting;
@@ -429,7 +426,7 @@ namespace PrinoRia
                     try
                     {
                     Outlook.MAPIFolder root_folder = parentfolder.Store.GetRootFolder();
-                    if ((Outlook.MAPIFolder)root_folder != null)
+                    if (root_folder != null)
                     {
                         try
                         {
@@ -814,7 +811,7 @@ namespace PrinoRia
             {
                 for (int d = 0; d < Global.digestFolders.Count; d++)
                 {
-                    if (Global.digestFolders[d].Folder.EntryID == id && (Outlook.MAPIFolder)Global.digestFolders[d].Folder != null)
+                    if (Global.digestFolders[d].Folder.EntryID == id && Global.digestFolders[d].Folder != null)
                     {
                         inbox = Global.digestFolders[d].Inbox;
                     }
@@ -860,14 +857,6 @@ namespace PrinoRia
 
                             if (digestidx != -1 && Global.active)
                             {
-                                try
-                                {
-                                    Outlook.MAPIFolder par_folder = (Outlook.MAPIFolder)((Outlook.MailItem)Item).Parent;
-                                }
-                                catch (Exception exc)
-                                {
-                                    Logger.Log(exc);
-                                }
                                 Outlook.MAPIFolder item_parent = (Outlook.MAPIFolder)((Outlook.MailItem)Item).Parent;
                                 Outlook.MAPIFolder Inbox = null;
 
@@ -1004,7 +993,7 @@ namespace PrinoRia
             {
                 try
                 {
-                    if ((Outlook.MAPIFolder)Global.digestFolders[i].Folder != null && (Outlook.MAPIFolder)Global.digestFolders[i].Inbox != null && Global.digestFolders[i].Folder.EntryID.Equals(digestfolderid) && Global.digestFolders[i].Inbox.EntryID.Equals(inboxfolderid))
+                    if (Global.digestFolders[i].Folder != null && Global.digestFolders[i].Inbox != null && Global.digestFolders[i].Folder.EntryID.Equals(digestfolderid) && Global.digestFolders[i].Inbox.EntryID.Equals(inboxfolderid))
                     {
                         return true;
                     }
@@ -1355,7 +1344,7 @@ namespace PrinoRia
             try
             {
                 Microsoft.Win32.RegistryKey OurKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Office\\11.0\\Outlook\\Preferences");
-                Microsoft.Win32.RegistryKey OurKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Fenrorex\\PrinoRia");
+                Microsoft.Win32.RegistryKey backupKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Fenrorex\\PrinoRia");
                 if (OurKey != null)
                 {
                     OurKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Office\\11.0\\Outlook\\Preferences");
@@ -1390,22 +1379,22 @@ namespace PrinoRia
                     if (orgPlaySound == -1)
                     {
                         OurKey.SetValue("PlaySound", value, Microsoft.Win32.RegistryValueKind.DWord);
-                        if (OurKey1 != null)
+                        if (backupKey != null)
                         {
-                            OurKey1.SetValue("PlaySound", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                            backupKey.SetValue("PlaySound", 1, Microsoft.Win32.RegistryValueKind.DWord);
                         }
                     }
                     else
                     {
                         OurKey.SetValue("PlaySound", value, Microsoft.Win32.RegistryValueKind.DWord);
-                        if (OurKey1 != null)
+                        if (backupKey != null)
                         {
-                            OurKey1.SetValue("PlaySound", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                            backupKey.SetValue("PlaySound", 1, Microsoft.Win32.RegistryValueKind.DWord);
                         }
                     }
                 }
-                if (OurKey1 != null)
-                    OurKey1.Close();
+                if (backupKey != null)
+                    backupKey.Close();
             }
             catch (Exception exc)
             {
@@ -1418,7 +1407,7 @@ namespace PrinoRia
             try
             {
                 Microsoft.Win32.RegistryKey OurKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Office\\11.0\\Outlook\\Preferences");
-                Microsoft.Win32.RegistryKey OurKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Fenrorex\\PrinoRia");
+                Microsoft.Win32.RegistryKey backupKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Fenrorex\\PrinoRia");
                 if (OurKey != null)
                 {
                     OurKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Office\\11.0\\Outlook\\Preferences");
@@ -1453,22 +1442,22 @@ namespace PrinoRia
                     if (orgPlaySound == -1)
                     {
                         OurKey.SetValue("ShowEnvelope", value, Microsoft.Win32.RegistryValueKind.DWord);
-                        if (OurKey1 != null)
+                        if (backupKey != null)
                         {
-                            OurKey1.SetValue("ShowEnvelope", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                            backupKey.SetValue("ShowEnvelope", 1, Microsoft.Win32.RegistryValueKind.DWord);
                         }
                     }
                     else
                     {
                         OurKey.SetValue("ShowEnvelope", value, Microsoft.Win32.RegistryValueKind.DWord);
-                        if (OurKey1 != null)
+                        if (backupKey != null)
                         {
-                            OurKey1.SetValue("ShowEnvelope", orgPlaySound, Microsoft.Win32.RegistryValueKind.DWord);
+                            backupKey.SetValue("ShowEnvelope", orgPlaySound, Microsoft.Win32.RegistryValueKind.DWord);
                         }
                     }
                 }
-                if (OurKey1 != null)
-                    OurKey1.Close();
+                if (backupKey != null)
+                    backupKey.Close();
             }
             catch (Exception exc)
             {
@@ -1481,7 +1470,7 @@ namespace PrinoRia
             try
             {
                 Microsoft.Win32.RegistryKey OurKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Office\\11.0\\Outlook\\Preferences");
-                Microsoft.Win32.RegistryKey OurKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Fenrorex\\PrinoRia");
+                Microsoft.Win32.RegistryKey backupKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Fenrorex\\PrinoRia");
                 if (OurKey != null)
                 {
                     OurKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Office\\11.0\\Outlook\\Preferences");
@@ -1516,22 +1505,22 @@ namespace PrinoRia
                     if (orgNewmailDesktopAlerts == -1)
                     {
                         OurKey.SetValue("NewmailDesktopAlerts", value, Microsoft.Win32.RegistryValueKind.DWord);
-                        if (OurKey1 != null)
+                        if (backupKey != null)
                         {
-                            OurKey1.SetValue("NewmailDesktopAlerts", 1, Microsoft.Win32.RegistryValueKind.DWord);
+                            backupKey.SetValue("NewmailDesktopAlerts", 1, Microsoft.Win32.RegistryValueKind.DWord);
                         }
                     }
                     else
                     {
                         OurKey.SetValue("NewmailDesktopAlerts", value,  Microsoft.Win32.RegistryValueKind.DWord);
-                        if (OurKey1 != null)
+                        if (backupKey != null)
                         {
-                            OurKey1.SetValue("NewmailDesktopAlerts", orgNewmailDesktopAlerts, Microsoft.Win32.RegistryValueKind.DWord);
+                            backupKey.SetValue("NewmailDesktopAlerts", orgNewmailDesktopAlerts, Microsoft.Win32.RegistryValueKind.DWord);
                         }
                     }
                 }
-                if (OurKey1 != null)
-                    OurKey1.Close();
+                if (backupKey != null)
+                    backupKey.Close();
             }
             catch (Exception exc)
             {
@@ -1565,8 +1554,8 @@ namespace PrinoRia
                             foreach (string subkey in subkeys)
                             {
                                 OurKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey);
-                                object b = OurKey.GetValue("IMAP Port", null);
-                                if (b != null)
+                                object imapPort = OurKey.GetValue("IMAP Port", null);
+                                if (imapPort != null)
                                 {
                                     OurKey.SetValue("EnablePurgeOnSwitch", value, Microsoft.Win32.RegistryValueKind.DWord);
                                 }
