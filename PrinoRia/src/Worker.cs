@@ -182,12 +182,12 @@ namespace PrinoRia
             string senderEmail = "";
             try
             {                
-                string str1 = "";
+                string address = "";
                 string SenderName = "";
 
                 if (msg.SenderEmailAddress != null)
                 {
-                    str1 = msg.SenderEmailAddress;
+                    address = msg.SenderEmailAddress;
                 }
 
                 if (msg.SenderName != null)
@@ -195,9 +195,9 @@ namespace PrinoRia
                     SenderName = msg.SenderName;
                 }
                 senderEmail = SenderName;
-                if (str1 != "")
+                if (address != "")
                 {
-                    senderEmail += " &lt;" + str1 + "&gt;";
+                    senderEmail += " &lt;" + address + "&gt;";
                 }
                 else
                 {
@@ -208,8 +208,8 @@ namespace PrinoRia
                         recip.Resolve();
                         if (recip.Resolved) 
                         {                            
-                            str1 = recip.Address;
-                            senderEmail += " &lt;" + str1 + "&gt;";
+                            address = recip.Address;
+                            senderEmail += " &lt;" + address + "&gt;";
                         }
                     }
                     catch (Exception ex)
@@ -232,21 +232,21 @@ namespace PrinoRia
         private bool GetSubject(MailItem msg, out string subject)
         {
             subject = "";
-            string text1 = "";
+            string text = "";
             try
             {
                 if (msg.Subject != null)
                 {
-                    text1 = msg.Subject;
+                    text = msg.Subject;
                 }
             }
             catch (Exception ex1)
             {
                 Logger.Log(ex1);
             }
-            if (text1.Length > 0)
+            if (text.Length > 0)
             {
-                subject = text1;
+                subject = text;
                 return true;
             }
             return false;
@@ -254,20 +254,20 @@ namespace PrinoRia
         private bool GetReceivedTime(MailItem msg, out string ReceivedTime)
         {
             ReceivedTime = "";
-            string str1 = "";
+            string text = "";
 
             try
             {
-                str1 = string.Format("{0}", msg.ReceivedTime);
+                text = string.Format("{0}", msg.ReceivedTime);
 
             }
             catch (Exception ex)
             {
                 Logger.Log(ex);
             }
-            if (str1.Length > 0)
+            if (text.Length > 0)
             {
-                ReceivedTime = str1;
+                ReceivedTime = text;
                 return true;
             }
             return false;
@@ -275,37 +275,37 @@ namespace PrinoRia
         private bool GetRecipient(MailItem msg, out string Recipient)
         {
             Recipient = "";
-            string str1 = "";
+            string list = "";
             try
             {
                 if (msg.Recipients != null)
                 {
-                    string str2 = "";
+                    string entry = "";
                     int i = 0;
                     foreach (Microsoft.Office.Interop.Outlook.Recipient recipient in msg.Recipients)
                     {
-                        str2 = "";
+                        entry = "";
                         try
                         {
                             if (recipient != null)
                             {
                                 if ((recipient.Address != null) && (recipient.Address != ""))
                                 {
-                                    str2 = "&lt;" + recipient.Address + "&gt;";
+                                    entry = "&lt;" + recipient.Address + "&gt;";
                                 }
 
                                 if ((recipient.Name != null) && (recipient.Name != ""))
                                 {
-                                    str2 = "<b>" + recipient.Name + "</b>&nbsp;" + str2;
+                                    entry = "<b>" + recipient.Name + "</b>&nbsp;" + entry;
                                 }
                                 if ((msg.Recipients.Count > 0) && (i < msg.Recipients.Count - 1))
                                 {
-                                    str2 += "<br>\r\n";                                    
+                                    entry += "<br>\r\n";                                    
                                 }
                             }
-                            if (str2 != "")
+                            if (entry != "")
                             {
-                                str1 += str2;                                
+                                list += entry;                                
                             }                            
                         }
                         catch (Exception ex)
@@ -320,9 +320,9 @@ namespace PrinoRia
             {
                 Logger.Log(ex);
             }
-            if (str1.Length > 0)
+            if (list.Length > 0)
             {
-                Recipient = str1;
+                Recipient = list;
                 return true;
             }
             return false;            
@@ -330,21 +330,21 @@ namespace PrinoRia
         private bool GetCC(MailItem msg, out string CC)
         {
             CC = "";
-            string str1 = "";
+            string text = "";
             try
             {
                 if (msg.CC != null)
                 {
-                    str1 = msg.CC;
+                    text = msg.CC;
                 }
             }
             catch (Exception ex1)
             {
                 Logger.Log(ex1);
             }
-            if (str1.Length > 0)
+            if (text.Length > 0)
             {
-                CC = str1;
+                CC = text;
                 return true;
             }
             return false;
@@ -409,19 +409,19 @@ namespace PrinoRia
                 {
                     try
                     {
-                        if (text[i] == '\x0022')
+                        if (text[i] == '"')
                         {
                             strb.Append(htmleqs[0].eq);
                         }
-                        else if (text[i] == '\x0026')
+                        else if (text[i] == '&')
                         {
                             strb.Append(htmleqs[1].eq);
                         }
-                        else if (text[i] == '\x003C')
+                        else if (text[i] == '<')
                         {
                             strb.Append(htmleqs[2].eq);
                         }
-                        else if (text[i] == '\x003E')
+                        else if (text[i] == '>')
                         {
                             strb.Append(htmleqs[3].eq);
                         }
@@ -473,7 +473,6 @@ namespace PrinoRia
                 imageRequest.ReadWriteTimeout = 10000;
                 imageRequest.Proxy = null;
                 imageRequest.KeepAlive = false;
-                var response = (HttpWebResponse)imageRequest.GetResponse();
                 string temppath = System.IO.Path.GetTempPath();
                 if (temppath[temppath.Length - 1] != '\\') temppath += "\\";
                 using (Stream responseStream = imageRequest.GetResponse().GetResponseStream())
@@ -685,7 +684,7 @@ namespace PrinoRia
 <span style='font-size:10.0pt;font-family:""Arial"",""sans-serif""'>Topics of the day:<o:p></o:p></span></p><br>
 <ol style='margin-top:0in' start=1 type=1>
 ";
-            string strdate = string.Format("{0:ddd}, {1:dd MMM yyyy}" + '\x000D' + '\x000A', DateTime.Now, DateTime.Now);
+            string strdate = string.Format("{0:ddd}, {1:dd MMM yyyy}\r\n", DateTime.Now, DateTime.Now);
 
             string strheader = string.Format(
                         sbody
@@ -761,7 +760,7 @@ namespace PrinoRia
                 }
                 for (int c = 0; c < topicslist.Count; c++)
                 {
-                    topics += string.Format("{0}. {1}" + '\x000D' + '\x000A', c + 1, topicslist[c]);
+                    topics += string.Format("{0}. {1}\r\n", c + 1, topicslist[c]);
                 }
 
                 strheader += "</ol><br>\r\n" + horizLine + "<br>\r\n";
@@ -880,10 +879,7 @@ list += "</tr>\r\n";
                     Logger.Log("Remote image: " + image.remoteFilename);
                     try
                     {
-                        string rsource;
-                        rsource = "";                        
-                        rsource = image.remoteFilename;
-                        list = list.Replace(rsource, "cid:" + image.ContentID);
+                        list = list.Replace(image.remoteFilename, "cid:" + image.ContentID);
 
                     }
                     catch (Exception ex)
@@ -1192,10 +1188,8 @@ list += "</tr>\r\n";
                                                     Logger.Log("Message not found. EntryID: " + email.EntryID);
                                                     try
                                                     {
-                                                        EmailItem eit = new EmailItem();
-                                                        eit = email;
-                                                        eit.Released = true;
-                                                        Global.digester.Digests[index].EditEmail(eit);
+                                                        email.Released = true;
+                                                        Global.digester.Digests[index].EditEmail(email);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -1281,10 +1275,8 @@ list += "</tr>\r\n";
                                             if (mailitem != null && !attached) continue;
                                             try
                                             {
-                                                EmailItem eit = new EmailItem();
-                                                eit = email;
-                                                eit.Released = true;
-                                                Global.digester.Digests[index].EditEmail(eit);
+                                                email.Released = true;
+                                                Global.digester.Digests[index].EditEmail(email);
                                                 if (stampdate != DateTime.MinValue)
                                                 {
                                                     dates.Add(stampdate);
@@ -1433,9 +1425,7 @@ list += "</tr>\r\n";
                                                 {
                                                     for (int j = 0; j < releaseEmails.Count; j++)
                                                     {
-                                                        ReleaseEmail relEmail = new ReleaseEmail();
-                                                        relEmail = releaseEmails[j];
-                                                        rel.emails.Add(relEmail);
+                                                        rel.emails.Add(releaseEmails[j]);
                                                     }
                                                 }
                                                 catch (Exception ex)
@@ -1473,8 +1463,7 @@ list += "</tr>\r\n";
                     {
                         try
                         {
-                            DigestItem digestitem = new DigestItem();
-                            digestitem = Global.digester.Digests[index];
+                            DigestItem digestitem = Global.digester.Digests[index];
                             digestitem.lastreleasetime = PrinoRiaAddIn.ToUnixTime(DateTime.Now);
                             digestitem.releasecount++;
 
