@@ -34,13 +34,6 @@ namespace Microsoft.Office.Interop.Outlook
     public abstract class _Application
     {
         public Application Application { get { return (Application)this; } }
-
-        public abstract NameSpace GetNamespace(string Type);
-    }
-
-    public interface _NameSpace
-    {
-        MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
     }
 
     public class Application : _Application
@@ -67,7 +60,7 @@ namespace Microsoft.Office.Interop.Outlook
             explorer = new Explorer(this);
         }
 
-        public override NameSpace GetNamespace(string Type)
+        public NameSpace GetNamespace(string Type)
         {
             return session;
         }
@@ -124,7 +117,7 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public class NameSpace : _NameSpace
+    public class NameSpace
     {
         internal readonly object Sync = new object();
         private readonly Application application;

@@ -277,9 +277,9 @@ public class Installer
 
                                 if (valueData.ToUpper().Equals("PRINORIA"))
                                 {
-                                    String sd = (String)uninstallKeyRegistry2.GetValue("UninstallString");
+                                    String uninstallString = (String)uninstallKeyRegistry2.GetValue("UninstallString");
 
-                                    uninstallerList.Add(sd);
+                                    uninstallerList.Add(uninstallString);
                                 }
                             }
                             
@@ -304,21 +304,21 @@ public class Installer
             try
             {
                 int index = -1;
-                string fn = "";
+                string fileName = "";
                 string param = "";
 
                 index = unistr.ToLower ().IndexOf("/uninstall");
                 if (index > 0)
                 {
-                    fn = "\"" + unistr.Substring (0, index).Trim() + "\"";
+                    fileName = "\"" + unistr.Substring (0, index).Trim() + "\"";
                     param = "\"" + unistr.Substring (index+11).Trim() + "\"";
 
-                    if (fn.Length > 0 && param.Length > 0)
+                    if (fileName.Length > 0 && param.Length > 0)
                     {
                         System.Diagnostics.Process unProcess = new System.Diagnostics.Process();
-                        unProcess.StartInfo.FileName = fn;
+                        unProcess.StartInfo.FileName = fileName;
                         unProcess.StartInfo.Arguments = " /Silent /U " + param;
-                        Logger.Log("Addin uninstaller command line: " + fn + " /Silent /U " + param);
+                        Logger.Log("Addin uninstaller command line: " + fileName + " /Silent /U " + param);
                         unProcess.Start();
                         unProcess.WaitForExit();
                     }
@@ -379,33 +379,33 @@ public class Installer
             Logger.Log(e);
         }
 
-        foreach(string str14 in appsDirectories)
+        foreach(string dir in appsDirectories)
         {
-            Logger.Log("Apps dir: " + str14);
+            Logger.Log("Apps dir: " + dir);
         }
-        foreach (string str24 in assemblyDirectories)
+        foreach (string dir in assemblyDirectories)
         {
-            Logger.Log("Assemblies dir: " + str24);
+            Logger.Log("Assemblies dir: " + dir);
         }
-        foreach (string str22 in assembliesList)
+        foreach (string assembly in assembliesList)
         {
-            Logger.Log("Assembly: " + str22);
+            Logger.Log("Assembly: " + assembly);
         }
-        foreach (string str23 in identitiesList)
+        foreach (string identity in identitiesList)
         {
-            Logger.Log("Identity: " + str23);
+            Logger.Log("Identity: " + identity);
         }
-        foreach (string str34 in manifestsList)
+        foreach (string manifest in manifestsList)
         {
-            Logger.Log("manifest: " + str34);
+            Logger.Log("manifest: " + manifest);
         }
-        foreach (string str4 in directoriesToDelete)
+        foreach (string dir in directoriesToDelete)
         {
-            Logger.Log("Delete folder: " + str4);
+            Logger.Log("Delete folder: " + dir);
         }
-        foreach (string str3 in filesToDelete)
+        foreach (string file in filesToDelete)
         {
-            Logger.Log("Delete file: " + str3);
+            Logger.Log("Delete file: " + file);
         }
 
         RemoveAddinCache();
@@ -632,7 +632,7 @@ public class Installer
     {
         string profilesKey = "Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows Messaging Subsystem\\Profiles";
         string profileName = "";
-        string subkey2 = "9375CFF0413111d3B88A00104B2A6676";
+        string accountsSubkey = "9375CFF0413111d3B88A00104B2A6676";
         List<String> subkeys = new List<string>();
 
         try
@@ -645,7 +645,7 @@ public class Installer
 
                 if (profileName != null)
                 {
-                    profilesKey = profilesKey + "\\" + profileName + "\\" + subkey2;
+                    profilesKey = profilesKey + "\\" + profileName + "\\" + accountsSubkey;
 
                     key = Registry.CurrentUser.CreateSubKey(profilesKey);
                     if (key != null)
@@ -659,9 +659,9 @@ public class Installer
                         {
                             key = Registry.CurrentUser.CreateSubKey(subkeyString);
 
-                            object ispop = key.GetValue("IMAP Port", null);
+                            object imapPort = key.GetValue("IMAP Port", null);
 
-                            if (ispop != null)
+                            if (imapPort != null)
                             {
                                 key.SetValue("EnablePurgeOnSwitch", value, RegistryValueKind.DWord);
                             }
@@ -711,8 +711,8 @@ public class Installer
             try
             {
                 
-                string ov = "";
-                string nv = "";
+                string settingsPath = "";
+                string installPath = "";
                 Microsoft.Win32.RegistryKey key;
 
                 key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Fenrorex\\prinoRia");
@@ -721,8 +721,8 @@ public class Installer
                 {
                     if (key != null)
                     {
-                        ov = (string)key.GetValue("SettingsPath");
-                        nv = (string)key.GetValue("Path");
+                        settingsPath = (string)key.GetValue("SettingsPath");
+                        installPath = (string)key.GetValue("Path");
 
                         key.Close();
                     }
@@ -734,30 +734,30 @@ public class Installer
 
                 Global.digester = null;
                 System.Threading.Thread.Sleep(100);
-                if (Directory.Exists(ov))
+                if (Directory.Exists(settingsPath))
                 {
-                    if (ov[ov.Length - 1] != '\\')
+                    if (settingsPath[settingsPath.Length - 1] != '\\')
                     {
-                        ov += "\\";
+                        settingsPath += "\\";
                     }
 
-                    if (nv[nv.Length - 1] != '\\')
+                    if (installPath[installPath.Length - 1] != '\\')
                     {
-                        nv += "\\";
+                        installPath += "\\";
                     }
 
-                    if (File.Exists(ov + "prinoria.db"))
+                    if (File.Exists(settingsPath + "prinoria.db"))
                     {
-                        if (!File.Exists(nv + "prinoria.db"))
+                        if (!File.Exists(installPath + "prinoria.db"))
                         {
-                            File.Copy(ov + "prinoria.db", nv + "prinoria.db");
+                            File.Copy(settingsPath + "prinoria.db", installPath + "prinoria.db");
                         }
 
                     }
                     else
-                        if (File.Exists(nv + "prinoria.db"))
+                        if (File.Exists(installPath + "prinoria.db"))
                         {
-                            File.Copy(nv + "prinoria.db", ov + "prinoria.db");
+                            File.Copy(installPath + "prinoria.db", settingsPath + "prinoria.db");
                         }
                 }
                 
@@ -829,11 +829,11 @@ public class Installer
                 Global.digestFolders = new List<DigestFolder>();
 
 
-                l_ns = (Outlook.NameSpace)Global.olApp.Application.GetNamespace("MAPI");
+                l_ns = Global.olApp.Application.GetNamespace("MAPI");
 
                 try
                 {
-                    inbox = ((Outlook._NameSpace)((Outlook._Application)((Outlook._Application)Global.olApp).Application).GetNamespace("MAPI")).GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
+                    inbox = Global.olApp.Application.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
                 }
                 catch (Exception e)
                 {
@@ -860,23 +860,23 @@ public class Installer
                     Global.digestFolders.Add(d1);
                 }
 
-                foreach (Outlook.MAPIFolder folder3 in l_ns.Folders)
+                foreach (Outlook.MAPIFolder storeFolder in l_ns.Folders)
                 {
-                    foreach (Outlook.MAPIFolder folder4 in folder3.Folders)
+                    foreach (Outlook.MAPIFolder folder in storeFolder.Folders)
                     {
                         bool isInbox = false;
 
-                        if (folder4.Name.ToUpper().Equals(inbox.Name.ToUpper()))
+                        if (folder.Name.ToUpper().Equals(inbox.Name.ToUpper()))
                         {
                             isInbox = true;
                         }
                         else
-                            if (folder4.Name.ToUpper().Equals("INBOX"))
+                            if (folder.Name.ToUpper().Equals("INBOX"))
                             {
                                 isInbox = true;
                             }
                             else
-                                if (folder4.Name.ToUpper().Equals("ВХОДЯЩИЕ"))
+                                if (folder.Name.ToUpper().Equals("ВХОДЯЩИЕ"))
                                 {
                                     isInbox = true;
                                 }
@@ -887,17 +887,17 @@ public class Installer
 
                             #region general
 
-                            digestFolder = GetDigestFolder(folder4);
+                            digestFolder = GetDigestFolder(folder);
                             if (digestFolder == null)
                             {
-                                digestFolder = CreateDigestFolder(folder4);
+                                digestFolder = CreateDigestFolder(folder);
                             }
 
                             DigestFolder dd = new DigestFolder();
                             dd.ID = (digestFolder != null) ? digestFolder.EntryID : null;
-                            dd.ParentID = folder4.EntryID;
+                            dd.ParentID = folder.EntryID;
                             dd.Folder = digestFolder;
-                            dd.Inbox = folder4;
+                            dd.Inbox = folder;
                             dd.General = true;
 
                             if (dd.Folder != null && DigestFolderExists(dd.Folder.EntryID, dd.Inbox.EntryID) == false)
@@ -931,8 +931,6 @@ public class Installer
 
                                         if (subOutlookFolder.Name.Equals("Digests") == false)
                                         {
-                                            Outlook.Items subFolderItems = subOutlookFolder.Items;
-
                                             #region subfolders
 
                                             DigestFolder d3 = new DigestFolder();
@@ -1887,13 +1885,11 @@ public class Installer
                                             {
                                                 foreach (String s in ss)
                                                 {
-                                                    String s1 = s;
+                                                    String path = s.Replace(" ", System.String.Empty);
 
-                                                    s1 = s1.Replace(" ", System.String.Empty);
-
-                                                    if (s1.ToUpper().Contains("FILE:///"))
+                                                    if (path.ToUpper().Contains("FILE:///"))
                                                     {
-                                                        if (FileInProductFilesList(s1) == true)
+                                                        if (FileInProductFilesList(path) == true)
                                                         {
                                                             assembliesList.Add(file);
                                                         }
@@ -2119,26 +2115,26 @@ public class Installer
     {
         try
         {
-            foreach (String str in manifestsList)
+            foreach (String manifest in manifestsList)
             {
                 try
                 {
-                    if (File.Exists(str) == true)
+                    if (File.Exists(manifest) == true)
                     {
-                        filesToDelete.Add(str);
+                        filesToDelete.Add(manifest);
 
-                        String s = Path.GetDirectoryName(str).ToString();
+                        String folder = Path.GetDirectoryName(manifest);
 
-                        if (s[s.Length - 1] != '\\')
+                        if (folder[folder.Length - 1] != '\\')
                         {
-                            s += '\\';
+                            folder += '\\';
                         }
 
-                        String s2 = Path.GetFileNameWithoutExtension(str).ToString();
+                        String name = Path.GetFileNameWithoutExtension(manifest);
 
-                        if (File.Exists(s + s2 + ".cdf-ms") == true)
+                        if (File.Exists(folder + name + ".cdf-ms") == true)
                         {
-                            filesToDelete.Add(s + s2 + ".cdf-ms");
+                            filesToDelete.Add(folder + name + ".cdf-ms");
                         }
                     }
                 }
@@ -2201,7 +2197,7 @@ public class Installer
 
         String profilesKey = "Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows Messaging Subsystem\\Profiles";
         String profileName = "";
-        String subkey2 = "9375CFF0413111d3B88A00104B2A6676";
+        String accountsSubkey = "9375CFF0413111d3B88A00104B2A6676";
         List<String> subkeys = new List<string>();
 
         try
@@ -2214,7 +2210,7 @@ public class Installer
 
                 if (profileName != null)
                 {
-                    profilesKey = profilesKey + "\\" + profileName + "\\" + subkey2;
+                    profilesKey = profilesKey + "\\" + profileName + "\\" + accountsSubkey;
 
                     key = Registry.CurrentUser.CreateSubKey(profilesKey);
 
@@ -2231,9 +2227,9 @@ public class Installer
 
                             if (key != null)
                             {
-                                String id = String.Empty;
-                                String id2 = String.Empty;
-                                String dn = String.Empty;
+                                String folderID = String.Empty;
+                                String storeID = String.Empty;
+                                String accountName = String.Empty;
 
                                 try
                                 {
@@ -2243,7 +2239,7 @@ public class Installer
                                     {
                                         for (int i = 0; i < EntryID.Length; i++)
                                         {
-                                            id += EntryID[i].ToString("x2");
+                                            folderID += EntryID[i].ToString("x2");
 
                                         }
                                     }
@@ -2260,7 +2256,7 @@ public class Installer
                                     {
                                         for (int i = 0; i < sid.Length; i++)
                                         {
-                                            id2 += sid[i].ToString("x2");
+                                            storeID += sid[i].ToString("x2");
 
                                         }
                                     }
@@ -2280,7 +2276,7 @@ public class Installer
                                     }
                                     if (displayname != string.Empty)
                                     {
-                                        dn = displayname.ToString();
+                                        accountName = displayname;
                                     }
 
                                 }
@@ -2289,15 +2285,15 @@ public class Installer
                                     Logger.Log(e);
                                 }
 
-                                if (id != string.Empty && id2 != string.Empty && dn != string.Empty)
+                                if (folderID != string.Empty && storeID != string.Empty && accountName != string.Empty)
                                 {
-                                    if (id.Length > 0 && id2.Length > 0 && dn.Length > 0)
+                                    if (folderID.Length > 0 && storeID.Length > 0 && accountName.Length > 0)
                                     {
                                         Account account = new Account();
 
-                                        account.DeliveryFolderEntryID = id;
-                                        account.DeliveryStoreEntryID = id2;
-                                        account.DisplayName = dn;
+                                        account.DeliveryFolderEntryID = folderID;
+                                        account.DeliveryStoreEntryID = storeID;
+                                        account.DisplayName = accountName;
 
                                         IDs.Add(account);
                                     }
@@ -2338,7 +2334,7 @@ public class Installer
 
                 if (profileName != "")
                 {
-                    profilesKey = "Software\\Microsoft\\Office\\15.0\\Outlook\\Profiles" + "\\" + profileName + "\\" + subkey2 + "\\";
+                    profilesKey = "Software\\Microsoft\\Office\\15.0\\Outlook\\Profiles" + "\\" + profileName + "\\" + accountsSubkey + "\\";
 
                     outlook = Registry.CurrentUser.OpenSubKey(profilesKey);
 
@@ -2357,9 +2353,9 @@ public class Installer
 
                             if (key != null)
                             {
-                                String id = String.Empty;
-                                String id2 = String.Empty;
-                                String dn = String.Empty;
+                                String folderID = String.Empty;
+                                String storeID = String.Empty;
+                                String accountName = String.Empty;
 
                                 try
                                 {
@@ -2369,7 +2365,7 @@ public class Installer
                                     {
                                         for (int i = 0; i < EntryID.Length; i++)
                                         {
-                                            id += EntryID[i].ToString("x2");
+                                            folderID += EntryID[i].ToString("x2");
 
                                         }
                                     }
@@ -2386,7 +2382,7 @@ public class Installer
                                     {
                                         for (int i = 0; i < sid.Length; i++)
                                         {
-                                            id2 += sid[i].ToString("x2");
+                                            storeID += sid[i].ToString("x2");
 
                                         }
                                     }
@@ -2406,7 +2402,7 @@ public class Installer
                                     }
                                     if (displayname != string.Empty)
                                     {
-                                        dn = displayname.ToString();
+                                        accountName = displayname;
                                     }
 
                                 }
@@ -2415,15 +2411,15 @@ public class Installer
                                     Logger.Log(e);
                                 }
 
-                                if (id != string.Empty && id2 != string.Empty && dn != string.Empty)
+                                if (folderID != string.Empty && storeID != string.Empty && accountName != string.Empty)
                                 {
-                                    if (id.Length > 0 && id2.Length > 0 && dn.Length > 0)
+                                    if (folderID.Length > 0 && storeID.Length > 0 && accountName.Length > 0)
                                     {
                                         Account account = new Account();
 
-                                        account.DeliveryFolderEntryID = id;
-                                        account.DeliveryStoreEntryID = id2;
-                                        account.DisplayName = dn;
+                                        account.DeliveryFolderEntryID = folderID;
+                                        account.DeliveryStoreEntryID = storeID;
+                                        account.DisplayName = accountName;
 
                                         IDs.Add(account);
                                     }
