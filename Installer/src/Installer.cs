@@ -252,7 +252,7 @@ public class Installer
         RegistryKey localkey = Registry.CurrentUser;
 
         RegistryKey uninstallKeyRegistry;
-        RegistryKey uninstallKeyRegistry2;
+        RegistryKey appKey;
         RegistryKey inner;
 
         try
@@ -264,20 +264,20 @@ public class Installer
 
                 foreach (string keyName in uninstallKeyRegistry.GetSubKeyNames())
                 {
-                    uninstallKeyRegistry2 = uninstallKeyRegistry.OpenSubKey(keyName);
+                    appKey = uninstallKeyRegistry.OpenSubKey(keyName);
 
-                    if (uninstallKeyRegistry2 != null)
+                    if (appKey != null)
                     {
 
-                        foreach (string value in uninstallKeyRegistry2.GetValueNames())
+                        foreach (string value in appKey.GetValueNames())
                         {
                             if (value.ToUpper().Equals("DISPLAYNAME"))
                             {
-                                String valueData = (String)uninstallKeyRegistry2.GetValue(value);
+                                String valueData = (String)appKey.GetValue(value);
 
                                 if (valueData.ToUpper().Equals("PRINORIA"))
                                 {
-                                    String uninstallString = (String)uninstallKeyRegistry2.GetValue("UninstallString");
+                                    String uninstallString = (String)appKey.GetValue("UninstallString");
 
                                     uninstallerList.Add(uninstallString);
                                 }
@@ -285,7 +285,7 @@ public class Installer
                             
                         }
 
-                        uninstallKeyRegistry2.Close();
+                        appKey.Close();
                     }
                     
                 }

@@ -884,20 +884,20 @@ namespace PrinoRia
                                 }
                                 obj.Released = false;
                                 obj.DigestID = Global.digester.Digests[digestidx].ID;
-                                int released = 0;
+                                int unreleased = 0;
                                 try
                                 {
                                     foreach (EmailItem mail in Global.digester.Digests[digestidx].Emails)
                                     {
                                         if (!mail.Released)
-                                            released++;
+                                            unreleased++;
                                     }
                                 }
                                 catch (Exception exc)
                                 {
                                     Logger.Log(exc);
                                 }
-                                if ((Global.digester.Digests[digestidx].Emails.Count == 0 || released == 0))
+                                if ((Global.digester.Digests[digestidx].Emails.Count == 0 || unreleased == 0))
                                 {
                                     try
                                     {
@@ -1532,7 +1532,7 @@ namespace PrinoRia
         {
             string profilepath = "Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows Messaging Subsystem\\Profiles";
             string default_profile = "";
-            string profiles_key = "9375CFF0413111d3B88A00104B2A6676";
+            string accountsSubkey = "9375CFF0413111d3B88A00104B2A6676";
             List<string> subkeys = new List<string>();
             try
             {
@@ -1542,7 +1542,7 @@ namespace PrinoRia
                     default_profile = (string)OurKey.GetValue("DefaultProfile", null);
                     if (default_profile != null)
                     {
-                        profilepath = profilepath + "\\" + default_profile + "\\" + profiles_key;
+                        profilepath = profilepath + "\\" + default_profile + "\\" + accountsSubkey;
                         OurKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(profilepath);
                         if (OurKey != null)
                         {
@@ -1832,7 +1832,7 @@ namespace PrinoRia
 
             string profilepath = "Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows Messaging Subsystem\\Profiles";
             string default_profile = "";
-            string profiles_key = "9375CFF0413111d3B88A00104B2A6676";
+            string accountsSubkey = "9375CFF0413111d3B88A00104B2A6676";
             List<string> subkeys = new List<string>();
             try
             {
@@ -1842,7 +1842,7 @@ namespace PrinoRia
                     default_profile = (string)OurKey.GetValue("DefaultProfile", null);
                     if (default_profile != null)
                     {
-                        profilepath = profilepath + "\\" + default_profile + "\\" + profiles_key;
+                        profilepath = profilepath + "\\" + default_profile + "\\" + accountsSubkey;
                         OurKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(profilepath);
                         if (OurKey != null)
                         {
@@ -1958,7 +1958,7 @@ namespace PrinoRia
                         }
                         if (default_profile != "")
                         {
-                            string profilepath_p = "Software\\Microsoft\\Office\\15.0\\Outlook\\Profiles\\" + default_profile + "\\" + profiles_key + "\\";
+                            string profilepath_p = "Software\\Microsoft\\Office\\15.0\\Outlook\\Profiles\\" + default_profile + "\\" + accountsSubkey + "\\";
                             ofcKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(profilepath_p);
                             if (ofcKey != null)
                             {

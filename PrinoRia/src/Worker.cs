@@ -1482,14 +1482,14 @@ list += "</tr>\r\n";
                                 Logger.Log(ex);
                             }
 
-                            int releasedEmailCount = 0;
+                            int unreleasedEmailCount = 0;
                             try
                             {
                                 foreach(EmailItem ei in digestitem.Emails)
                                 {
                                     if (ei.Released == false)
                                     {
-                                        releasedEmailCount++;
+                                        unreleasedEmailCount++;
                                     }
                                 }
                             }
@@ -1497,7 +1497,7 @@ list += "</tr>\r\n";
                             {
                                 Logger.Log(ex);
                             }
-                            if ((digestitem.Emails.Count == 0) || (releasedEmailCount == 0))
+                            if ((digestitem.Emails.Count == 0) || (unreleasedEmailCount == 0))
                             {
                                 digestitem.lastreleasetime = PrinoRiaAddIn.ToUnixTime(DateTime.Now);
                             }
